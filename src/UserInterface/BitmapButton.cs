@@ -1,0 +1,106 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using System.IO;
+using Extensions;
+
+namespace ObjectBrowser.UserInterface
+{
+    /// <summary>
+    /// A borderless flat button that shows only its image and sizes itself to it. A missing or
+    /// unreadable image is replaced by the system error icon, so Size is always set.
+    /// </summary>
+    class BitmapButton : Button, INaviAble, IDisposable
+    {
+        public BitmapButton()
+        {
+            CreateStyle();
+        }
+
+        void BitmapButton_MouseMove(object sender, MouseEventArgs e)
+        {
+            this.Cursor = Cursors.Hand;
+        }
+
+        public BitmapButton(string imagePath)
+        {
+            CreateStyle();
+            if (File.Exists(imagePath)) { this.Image = new Bitmap(imagePath); }
+            else { this.Image = new Bitmap(SystemIcons.Error.ToBitmap()); }
+            this.Size = this.Image.Size;
+        }
+
+        /// <summary>
+        /// This runs only when the button is disposed through the IDisposable interface. It
+        /// disposes the image, including one handed in by a caller, so that image must not be
+        /// reused afterwards.
+        /// </summary>
+        void IDisposable.Dispose()
+        {
+            this.Image.Dispose();
+            base.Dispose(true);
+        }
+
+        public BitmapButton(Stream datastream)
+        {
+            CreateStyle();
+            try
+            {
+                this.Image = new Bitmap(datastream);
+            }
+            catch (Exception)
+            {
+                this.Image = new Bitmap(SystemIcons.Error.ToBitmap());
+            }
+            finally
+            {
+                // This runs after either branch, so the button takes the size of the image
+                // actually shown.
+                this.Size = this.Image.Size;
+            }
+        }
+
+        public BitmapButton(Image bitmap)
+        {
+            CreateStyle();
+            this.Image = bitmap;
+            this.Size = this.Image.Size;
+        }
+
+        public void SetImage(string imagePath)
+        {
+            try
+            {
+                this.Image = new Bitmap(imagePath);
+            }
+            catch (Exception)
+            {
+                this.Image = new Bitmap(SystemIcons.Error.ToBitmap());
+            }
+            finally
+            {
+                this.Size = this.Image.Size;
+            }
+        }
+
+        public void SetImage(Image bitmap)
+        {
+            this.Image = bitmap;
+            this.Size = this.Image.Size;
+        }
+
+        private void CreateStyle()
+        {
+            TabStop = false;
+            FlatStyle = FlatStyle.Flat;
+            FlatAppearance.BorderSize = 0;
+            FlatAppearance.BorderColor = Color.White;
+            FlatAppearance.CheckedBackColor = Color.White;
+            FlatAppearance.MouseDownBackColor = Color.White;
+            FlatAppearance.MouseOverBackColor = Color.White;
+            // The hand cursor is set again on every mouse move over the button.
+            MouseMove += new MouseEventHandler(BitmapButton_MouseMove);
+            BackgroundImageLayout = ImageLayout.Stretch;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Windows.Forms;
+using ObjectBrowser.Environment;
+
+namespace ObjectBrowser.UserInterface
+{
+    /// <summary>
+    /// Page-number label whose Text and Name are both the page index.
+    /// </summary>
+    public class NaviLabel : Label, INaviAble,IDisposable
+    {
+        readonly ToolTip _myToolTip;
+        private ctrlObjectBrowser _parent;
+
+        public NaviLabel(int idx,ctrlObjectBrowser parent)
+        {
+            _parent = parent;
+            Text = idx.ToString();
+            Name = idx.ToString();
+
+            _myToolTip = new ToolTip();
+            _myToolTip.SetToolTip(this, "Navigate to Page: " + idx.ToString());
+            MouseMove += naviLabel_MouseMove;
+        }
+
+        #region IDisposable Members
+        /// <summary>
+        /// Explicit interface method: it runs only when Dispose is called through an IDisposable
+        /// reference. It releases the tooltip before the control.
+        /// </summary>
+        void IDisposable.Dispose()
+        {
+            _myToolTip.Dispose();
+            Dispose(true);
+        }
+        #endregion
+
+        private void naviLabel_MouseMove(object sender, EventArgs e)
+        {
+            // Set on every mouse move over the label.
+            Cursor = Cursors.Hand;
+        }
+    }    
+}
