@@ -2,18 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using ObjectBrowser;
 
-namespace ObjectBrowser
+namespace CommonUtils
 {
-    static class CommonUtils
-    {
-        #region Imports
-
-        [DllImport("kernel32.dll")]
-        public static extern bool Beep(Int32 freq, Int32 duration);
-
-        #endregion
-
         internal static class ConverterExt
         {
             /// <summary>
@@ -22,7 +14,7 @@ namespace ObjectBrowser
             /// also fails the result is 0. A null string gives 0, and overflow from the first parse
             /// is not caught.
             /// </summary>
-            public static double ToDouble(string s)
+            public static double ToDouble(this string s)
             {
                 double height = 0;
                 try
@@ -175,7 +167,9 @@ namespace ObjectBrowser
         internal static class Interop
         {
             [DllImport("kernel32.dll")]
+            public static extern bool Beep(Int32 freq, Int32 duration);
+
+            [DllImport("kernel32.dll")]
             public static extern IntPtr GetModuleHandle(string lpModuleName);
         }
-    }
 }

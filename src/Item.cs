@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using ObjectBrowser.AccutransDll;
-using ObjectBrowser.Extensions;
+using Extensions;
 using ObjectBrowser.UserInterface;
 
 namespace ObjectBrowser

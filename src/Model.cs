@@ -3,7 +3,7 @@ using System.Drawing;
 using System.IO;
 using ObjectBrowser.AccutransDll;
 using ObjectBrowser.UserInterface;
-using ObjectBrowser.Extensions;
+using Extensions;
 
 namespace ObjectBrowser
 {

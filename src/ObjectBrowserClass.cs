@@ -44,7 +44,7 @@ namespace ObjectBrowser
     /// <summary>
     /// Gets the handle to Jaldara.Command.x module.
     /// </summary>
-    public static IntPtr JaldaRaModule
+    public static IntPtr ARCHlineModule
     {
       get
       {

@@ -6,10 +6,8 @@ using System.Drawing;
 using System.Data.OleDb;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Archline;
 using ObjectBrowser.AccutransDll;
 using ObjectBrowser.UserInterface;
-using ObjectBrowser.LocalUserInterface;
 
 namespace ObjectBrowser.DRAMETRO
 {

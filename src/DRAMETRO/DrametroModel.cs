@@ -47,7 +47,7 @@ namespace ObjectBrowser.DRAMETRO
                 // Previews are kept per database version and object id, so a new database version
                 // never reuses stale images; the directory is created on demand.
                 var path = Globals.ARGEPREVIEWDIR + DataProvider.DatabaseVersion + "\\" + this._object_id.ToString();
-                PathExt.CreatePathIfNeed(path);
+                System.IO.PathExt.CreatePathIfNeed(path);
                 return path;
             }
         }

@@ -53,6 +53,20 @@ namespace Extensions
         }
     }
 
+    public static class StringExtensions
+    {
+        /// <summary>
+        /// Counterpart of FromARCHline: the string's bytes in the ANSI code page, terminated by a
+        /// NUL, to be passed where the host expects a const char* argument.
+        /// </summary>
+        /// <param name="s">The s.</param>
+        /// <returns>NUL-terminated ANSI bytes of the string.</returns>
+        public static byte[] ToARCHline(this string s)
+        {
+            return System.Text.Encoding.Default.GetBytes(s + '\0');
+        }
+    }
+
     public static class BitmapExtensions
     {
         /// <summary>

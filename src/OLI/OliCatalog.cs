@@ -75,7 +75,7 @@ namespace ObjectBrowser.OLI
     {
       //hodnota GUID nastavena v jaldara.command      
       int TIM_GUID = 1095713354;
-      string strXml = JaldaraXP.AdxExportMacroList(TIM_GUID);
+      string strXml = ArchlineXP.AdxExportMacroList(TIM_GUID);
 
       // An empty export leaves the catalog empty and BasePath unchanged.
       if (strXml.Length == 0)
@@ -128,7 +128,7 @@ namespace ObjectBrowser.OLI
         if (strPath.Length > 0)
         {
           // Just for case ...
-          strPath = PathExt.CutPathRoot(strPath);
+          strPath = System.IO.PathExt.CutPathRoot(strPath);
 
           // Add only collections
           if (!_RootCollection.IsCollectionExists(strPath))

@@ -76,11 +76,11 @@ namespace ObjectBrowser.OLI
         {
 			// Only the first path segment is matched here; the rest is checked recursively in the
 			// matching child.
-			string strCollection = PathExt.GetPathRoot( strName );
+			string strCollection = System.IO.PathExt.GetPathRoot( strName );
             foreach ( OliCollection One in _arrCollections ) {
 				if ( One.Name == strCollection ) {
 					if ( strName != strCollection ) {
-						return One.IsCollectionExists( PathExt.CutPathRoot( strName ));
+						return One.IsCollectionExists( System.IO.PathExt.CutPathRoot( strName ));
 					} else {
 						return true;
 					}
@@ -92,11 +92,11 @@ namespace ObjectBrowser.OLI
 		
 		public OliCollection FindCollection( string strName ) 
         {
-			string strCollection = PathExt.GetPathRoot( strName );
+			string strCollection = System.IO.PathExt.GetPathRoot( strName );
             foreach ( OliCollection One in _arrCollections ) {
 				if ( One.Name == strCollection ) {
 					if ( strName != strCollection ) {
-						return One.FindCollection( PathExt.CutPathRoot( strName ));
+						return One.FindCollection( System.IO.PathExt.CutPathRoot( strName ));
 					} else {
 						return One;
 					}
@@ -114,7 +114,7 @@ namespace ObjectBrowser.OLI
 			if ( strCollection.Length == 0 ) {
 				throw new InvalidPathException( "CreateCollection() - Empty collection name" );  
 			} 
-			string strName = PathExt.GetPathRoot( strCollection );	
+			string strName = System.IO.PathExt.GetPathRoot( strCollection );	
 			// Existing segments are reused, so creating a path twice never duplicates collections.
 			if ( IsCollectionExists( strName )) {
 				if ( strPath.Length > 0 ) {
@@ -124,7 +124,7 @@ namespace ObjectBrowser.OLI
 				}
 				strPath += strName;
                 OliCollection Found = FindCollection( strName );
-				string strNext = PathExt.CutPathRoot( strCollection ); 
+				string strNext = System.IO.PathExt.CutPathRoot( strCollection ); 
 				if ( strNext.Length == 0 ) {
 					return Found; 
 				} else {
@@ -141,7 +141,7 @@ namespace ObjectBrowser.OLI
                 New.Properties.Add( new MajorPropertyData( strName )); 
                 New.Properties.Add( new MinorPropertyData( "ARCHline.XP" ));
                 _arrCollections.Add( New );
-                string strNext = PathExt.CutPathRoot( strCollection ); 
+                string strNext = System.IO.PathExt.CutPathRoot( strCollection ); 
 				if ( strNext.Length > 0 ) {
 					return New.CreateCollection( Catalog, strNext, ref strPath );
 				} else {

@@ -5,11 +5,9 @@ using System.Windows.Forms;
 using ObjectBrowser;
 using System.IO;
 using System.Diagnostics;
-using ObjectBrowser.TaskProcessing;
 using Microsoft.Win32;
 using System.Reflection;
 using ObjectBrowser.Environment;
-using ObjectBrowser.Buffers;
 namespace ObjectBrowser.UserInterface
 {
     /// <summary>

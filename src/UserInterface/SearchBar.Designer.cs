@@ -77,7 +77,7 @@ namespace ObjectBrowser.UserInterface
       { 1, SearchType.Collections }
     };
 
-    private readonly string _shortPatternAlertStr = JaldaraXP.TranslateStringFromEngToNat("Pattern must be at least 3 characters long!", 1);
+    private readonly string _shortPatternAlertStr = ArchlineXP.TranslateStringFromEngToNat("Pattern must be at least 3 characters long!", 1);
 
     #endregion
 
@@ -91,14 +91,14 @@ namespace ObjectBrowser.UserInterface
 
       // inicializuj obsah comboboxu
 
-      string sModels = JaldaraXP.TranslateStringFromEngToNat("Models", 1);
-      string sCollections = JaldaraXP.TranslateStringFromEngToNat("Collections", 1);
+      string sModels = ArchlineXP.TranslateStringFromEngToNat("Models", 1);
+      string sCollections = ArchlineXP.TranslateStringFromEngToNat("Collections", 1);
 
       _cmbSearchTarget.Items.AddRange(new object[] { sModels, sCollections });
       _cmbSearchTarget.SelectedIndex = 0;
 
       // preloz popisku na tlacidle
-      _btnStartSearch.Text = JaldaraXP.TranslateStringFromEngToNat(_btnStartSearch.Text, 1);
+      _btnStartSearch.Text = ArchlineXP.TranslateStringFromEngToNat(_btnStartSearch.Text, 1);
     }
 
     #endregion
