@@ -28,7 +28,7 @@ namespace ObjectBrowser
             lock (_lockThis)
             {
                 if (ALDCSupport.ARCHlineModule == IntPtr.Zero) { return; }
-                IntPtr lModuleHandle = ObjectBrowserClass.ARCHlineModule;
+                IntPtr lModuleHandle = ALDCSupport.ARCHlineModule;
                 IntPtr lFuncAddr = GetProcAddress(lModuleHandle, "AdxRefreshPreviewInDC");
                 if (lFuncAddr == IntPtr.Zero) { return; }
                 AdxRefreshPreviewInDCFn ff = (AdxRefreshPreviewInDCFn)Marshal.GetDelegateForFunctionPointer(lFuncAddr, typeof(AdxRefreshPreviewInDCFn));

@@ -344,7 +344,7 @@ namespace ObjectBrowser.AccutransDll
 
                 try
                 {
-                    using (Image img = Image.FromFile(tempfile))
+                    using (Image img = Image.FromFile(Path.GetFullPath(tempfile)))
                     {
                         img.Save(jpgfile, ImageFormat.Jpeg);
                         Zip.AddFile(jpgfile, CompressionOption.NotCompressed);

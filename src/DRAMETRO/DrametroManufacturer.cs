@@ -73,7 +73,7 @@ namespace ObjectBrowser.DRAMETRO
 
             // With "C:\Drametro\Foo", name_index points after the last backslash, giving _db_name
             // "Foo" and _drametro_directory "C:\Drametro\".
-            int name_index = path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+            int name_index = path.LastIndexOf('\\') + 1;
             _db_name = path.Substring(name_index);
             _drametro_directory = path.Substring(0, name_index);
 
@@ -116,7 +116,7 @@ namespace ObjectBrowser.DRAMETRO
             string logoPath = _drametro_directory + _db_name + '\\' + _logo_directory_name + '\\' + _db_name + ".jpg";
             if (File.Exists(logoPath))
             {
-                return Image.FromFile(logoPath);
+                return Image.FromFile(Path.GetFullPath(logoPath));
             }
             return null;
         }
