@@ -89,11 +89,11 @@ namespace ObjectBrowser
                 RegistryKey drametroKey = null;
                 bool bFoundRightVersion = false;
                 int counter = 0;
-                // Exact, case-sensitive match on the subkey name; counter ends as its position in
-                // GetSubKeyNames.
+                // Match on the subkey name, ignoring case as registry key names do (Mono's registry
+                // gives them back in lower case); counter ends as its position in GetSubKeyNames.
                 foreach (string str in Drametro_Neue_Medien.GetSubKeyNames())
                 {
-                    if (str == "Version 2.0")
+                    if (string.Equals(str, "Version 2.0", StringComparison.OrdinalIgnoreCase))
                     {
                         bFoundRightVersion = true;
                         break;
