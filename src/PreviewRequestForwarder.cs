@@ -31,6 +31,7 @@ namespace ObjectBrowser
             _previewRequestThread = new Thread(Run);
             _previewRequestThread.Name = _threadName;
             _previewRequestThread.Priority = ThreadPriority.Normal;
+            _cancelProcessing = new CancellationTokenSource();
             // Run is static and gets this instance as its parameter, so it reaches the queues and
             // the token source through that argument.
             _previewRequestThread.Start(this);
@@ -38,8 +39,7 @@ namespace ObjectBrowser
 
         void IPreviewForwarderThread.RequestExit()
         {
-            // The token source is created inside Run on the worker thread, so until the thread has
-            // reached that point this call does nothing.
+            // The token source is created in Start before the thread runs, so this reaches it.
             if (_cancelProcessing != null)
                 _cancelProcessing.Cancel();
         }
@@ -68,7 +68,6 @@ namespace ObjectBrowser
         {
             PreviewRequestForwarder thread = o as PreviewRequestForwarder;
 
-            thread._cancelProcessing = new CancellationTokenSource();
             CancellationToken cancelProcessingToken = thread._cancelProcessing.Token;
 
             // Order matters: TryTakeFromAny looks at the collections in array order and returns

@@ -346,7 +346,7 @@ namespace ObjectBrowser.AccutransDll
                 {
                     using (Image img = Image.FromFile(Path.GetFullPath(tempfile)))
                     {
-                        img.Save(jpgfile, ImageFormat.Jpeg);
+                        img.Save(Path.GetFullPath(jpgfile), ImageFormat.Jpeg);
                         Zip.AddFile(jpgfile, CompressionOption.NotCompressed);
 
                         if (success = File.Exists(jpgfile))

@@ -39,6 +39,8 @@ namespace ObjectBrowser.AccutransDll
             // The thumbnail engine is created on this thread and used only there.
             _accuThread = new Thread(new ThreadStart(StartThread));
             _accuThread.Name = "At3dThumbnailMaker";
+            // Made before the thread starts, so a stop that comes at once still cancels it.
+            _cancelProcessing = new CancellationTokenSource();
             _accuThread.Start();
         }
         
@@ -78,7 +80,6 @@ namespace ObjectBrowser.AccutransDll
         private static void StartThread()
         {
             At3dThumbnailMaker ath = new At3dThumbnailMaker();
-            _cancelProcessing = new CancellationTokenSource();
 
             BlockingCollection<IHasPreview>[] blockers = new[] { _pendingUrgentRequests, _pendingStandardRequests };
             while (true)
