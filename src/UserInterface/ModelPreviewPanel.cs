@@ -82,8 +82,13 @@ namespace ObjectBrowser.UserInterface
 
 		internal static void StopAccutransModule()
 		{
+			// The viewer is dropped once its engine is freed, so a panel shown again before the
+			// next session starts (its Load checks for null) does not call into the freed engine.
+			if (_model3dViewer == null)
+				return;
 			_model3dViewer.StopEngine();
 			_model3dViewer.Dispose();
+			_model3dViewer = null;
 		}
 
 	}

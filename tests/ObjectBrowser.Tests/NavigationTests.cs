@@ -59,80 +59,89 @@ namespace ObjectBrowser.Tests
         [Fact]
         public void CollectionModelsArePagedTwelveAPage()
         {
-            using (BrowserForm form = new BrowserForm())
+            Ui.Run(() =>
             {
-                ctrlObjectBrowser ob = Browser(form, 12, 14, ObjectBrowserNavigationMode.Pager);
-                Assert.Equal("Current page: 1 / 2 (14 results)", Header(ob));
-                Assert.Equal(12, Shown(ob).Length);
-                Assert.Equal(new[] { "1", "2" }, All<NaviLabel>(ob).Select(l => l.Text).ToArray());
-                Assert.Equal(new[] { "+" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
+                using (BrowserForm form = new BrowserForm())
+                {
+                    ctrlObjectBrowser ob = Browser(form, 12, 14, ObjectBrowserNavigationMode.Pager);
+                    Assert.Equal("Current page: 1 / 2 (14 results)", Header(ob));
+                    Assert.Equal(12, Shown(ob).Length);
+                    Assert.Equal(new[] { "1", "2" }, All<NaviLabel>(ob).Select(l => l.Text).ToArray());
+                    Assert.Equal(new[] { "+" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
 
-                ob.NavigateToPage(2);
-                Assert.Equal("Current page: 2 / 2 (14 results)", Header(ob));
-                Assert.Equal(new[] { "t12", "t13" }, Shown(ob));
-                Assert.Equal(new[] { "-" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
-            }
+                    ob.NavigateToPage(2);
+                    Assert.Equal("Current page: 2 / 2 (14 results)", Header(ob));
+                    Assert.Equal(new[] { "t12", "t13" }, Shown(ob));
+                    Assert.Equal(new[] { "-" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
+                }
+            });
         }
 
         [Fact]
         public void StartPageArrowsShiftTheListAroundItsEnd()
         {
-            using (BrowserForm form = new BrowserForm())
+            Ui.Run(() =>
             {
-                ctrlObjectBrowser ob = Browser(form, 8, 10, ObjectBrowserNavigationMode.SimpleArrows);
-                Button right = All<Button>(ob).Single(b => b.Name == "RightPager");
-                Button left = All<Button>(ob).Single(b => b.Name == "LeftPager");
-                Assert.Equal(8, Shown(ob).Length);
+                using (BrowserForm form = new BrowserForm())
+                {
+                    ctrlObjectBrowser ob = Browser(form, 8, 10, ObjectBrowserNavigationMode.SimpleArrows);
+                    Button right = All<Button>(ob).Single(b => b.Name == "RightPager");
+                    Button left = All<Button>(ob).Single(b => b.Name == "LeftPager");
+                    Assert.Equal(8, Shown(ob).Length);
 
-                right.PerformClick();
-                Assert.Equal(new[] { "t8", "t9", "t0", "t1", "t2", "t3", "t4", "t5" }, Shown(ob));
-                left.PerformClick();
-                Assert.Equal(Enumerable.Range(0, 8).Select(i => "t" + i), Shown(ob));
+                    right.PerformClick();
+                    Assert.Equal(new[] { "t8", "t9", "t0", "t1", "t2", "t3", "t4", "t5" }, Shown(ob));
+                    left.PerformClick();
+                    Assert.Equal(Enumerable.Range(0, 8).Select(i => "t" + i), Shown(ob));
 
-                ctrlObjectBrowser few = Browser(form, 8, 3, ObjectBrowserNavigationMode.SimpleArrows);
-                All<Button>(few).Single(b => b.Name == "RightPager").PerformClick();
-                Assert.Equal(new[] { "t0", "t1", "t2" }, Shown(few));
-            }
+                    ctrlObjectBrowser few = Browser(form, 8, 3, ObjectBrowserNavigationMode.SimpleArrows);
+                    All<Button>(few).Single(b => b.Name == "RightPager").PerformClick();
+                    Assert.Equal(new[] { "t0", "t1", "t2" }, Shown(few));
+                }
+            });
         }
 
         [Fact]
         public void BackAndForwardReplayViewsAndPageTurns()
         {
-            using (BrowserForm form = new BrowserForm())
+            Ui.Run(() =>
             {
-                CommandManager cm = form.CommandManager;
-                List<string> shown = new List<string>();
-                Action<string> show = name =>
+                using (BrowserForm form = new BrowserForm())
                 {
-                    shown.Add(name);
-                    form.LayoutManager.DisposeManagedBrowsers();
-                    form.LayoutManager.ManageBrowser(Browser(form, 12, name == "A" ? 30 : 5, ObjectBrowserNavigationMode.Pager));
-                };
-                Func<string> header = () => Header(form.LayoutManager.BrowserAt(0));
+                    CommandManager cm = form.CommandManager;
+                    List<string> shown = new List<string>();
+                    Action<string> show = name =>
+                    {
+                        shown.Add(name);
+                        form.LayoutManager.DisposeManagedBrowsers();
+                        form.LayoutManager.ManageBrowser(Browser(form, 12, name == "A" ? 30 : 5, ObjectBrowserNavigationMode.Pager));
+                    };
+                    Func<string> header = () => Header(form.LayoutManager.BrowserAt(0));
 
-                cm.ExecuteMainCommand(new MainCommand_Function(show, "A"));
-                cm.ExecuteSubCommand(new SubCommand_TurnPage(2, form.LayoutManager.BrowserAt(0)));
-                Assert.Equal("Current page: 2 / 3 (30 results)", header());
-                cm.ExecuteMainCommand(new MainCommand_Function(show, "B"));
+                    cm.ExecuteMainCommand(new MainCommand_Function(show, "A"));
+                    cm.ExecuteSubCommand(new SubCommand_TurnPage(2, form.LayoutManager.BrowserAt(0)));
+                    Assert.Equal("Current page: 2 / 3 (30 results)", header());
+                    cm.ExecuteMainCommand(new MainCommand_Function(show, "B"));
 
-                // back to the page turn: its own view A is shown again first, then turned
-                cm.Undo();
-                Assert.Equal(new[] { "A", "B", "A" }, shown);
-                Assert.Equal("Current page: 2 / 3 (30 results)", header());
+                    // back to the page turn: its own view A is shown again first, then turned
+                    cm.Undo();
+                    Assert.Equal(new[] { "A", "B", "A" }, shown);
+                    Assert.Equal("Current page: 2 / 3 (30 results)", header());
 
-                cm.Undo();
-                Assert.Equal("Current page: 1 / 3 (30 results)", header());
-                cm.Undo();
-                Assert.Equal(4, shown.Count);
+                    cm.Undo();
+                    Assert.Equal("Current page: 1 / 3 (30 results)", header());
+                    cm.Undo();
+                    Assert.Equal(4, shown.Count);
 
-                cm.Redo();
-                Assert.Equal("Current page: 2 / 3 (30 results)", header());
-                cm.Redo();
-                Assert.Equal("B", shown.Last());
-                Assert.Equal("Current page: 1 / 1 (5 results)", header());
-                cm.Redo();
-                Assert.Equal(5, shown.Count);
-            }
+                    cm.Redo();
+                    Assert.Equal("Current page: 2 / 3 (30 results)", header());
+                    cm.Redo();
+                    Assert.Equal("B", shown.Last());
+                    Assert.Equal("Current page: 1 / 1 (5 results)", header());
+                    cm.Redo();
+                    Assert.Equal(5, shown.Count);
+                }
+            });
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using ObjectBrowser.UserInterface;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +18,41 @@ namespace ObjectBrowser.Tests
     /// </summary>
     internal static class Ui
     {
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> _work =
+            new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        static Ui()
+        {
+            System.Threading.Thread thread = new System.Threading.Thread(() =>
+            {
+                foreach (Action a in _work.GetConsumingEnumerable()) a();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Runs the action on the one thread that owns every window of the tests, as the host's
+        /// windows all live on its own thread.
+        /// </summary>
+        public static void Run(Action action)
+        {
+            Exception error = null;
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                _work.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
         public static void Script(params Func<bool>[] steps)
         {
             Timer timer = new Timer { Interval = 100 };
@@ -28,14 +64,16 @@ namespace ObjectBrowser.Tests
                     step++;
                     tries = 0;
                 }
-                else if (step >= steps.Length || ++tries > 300)
+                else if (++tries > 200)
                 {
+                    // a step that never came true, or a window that stayed open after the last
                     timer.Stop();
-                    if (step < steps.Length)
-                        Failed = "step " + step + " never came true";
+                    Failed = step < steps.Length ? "step " + step + " never came true" : "the window stayed open";
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                         f.Close();
                 }
+                if (step == steps.Length && Application.OpenForms.Count == 0)
+                    timer.Stop();
             };
             Failed = null;
             timer.Start();
@@ -76,6 +114,51 @@ namespace ObjectBrowser.Tests
         public static void CloseAlert()
         {
             Window("MessageBoxForm").Close();
+        }
+
+        public static BrowserForm Browser()
+        {
+            return (BrowserForm)Window("BrowserForm");
+        }
+
+        /// <summary>The tiles a browser view shows, each by the lines of its text joined with '|'.</summary>
+        public static string[] Tiles(ctrlObjectBrowser ob)
+        {
+            return All<ListView>(ob).Single().Items.Cast<ListViewItem>()
+                .Select(i => string.Join("|", ((IItem)i.Tag).Properties.Select(p => p.Text))).ToArray();
+        }
+
+        public static string Header(ctrlObjectBrowser ob)
+        {
+            return All<Label>(ob).First().Text;
+        }
+
+        /// <summary>A click on the index-th tile of the view, as the list view reports it.</summary>
+        public static void Click(ctrlObjectBrowser ob, int index)
+        {
+            ListView lv = All<ListView>(ob).Single();
+            lv.SelectedItems.Clear();
+            lv.Items[index].Selected = true;
+            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(lv, new object[] { EventArgs.Empty });
+        }
+
+        public static Func<bool> Shows(int browser, Func<ctrlObjectBrowser, bool> condition)
+        {
+            return () =>
+            {
+                BrowserForm f = Browser();
+                return f != null && Count(f) > browser
+                    && condition(f.LayoutManager.BrowserAt(browser));
+            };
+        }
+
+        private static int Count(BrowserForm f)
+        {
+            int n = 0;
+            try { while (true) { f.LayoutManager.BrowserAt(n); n++; } }
+            catch (ArgumentOutOfRangeException) { }
+            return n;
         }
     }
 
@@ -132,6 +215,60 @@ namespace ObjectBrowser.Tests
                 software.DeleteSubKeyTree("DRAMETRO NEUE MEDIEN", false);
             using (RegistryKey software = Registry.CurrentUser.CreateSubKey("SOFTWARE"))
                 software.DeleteSubKeyTree("GalvaRix", false);
+        }
+    }
+}
+
+namespace ObjectBrowser.Tests
+{
+    /// <summary>Working folders and the sample catalogues of the installer stand-in.</summary>
+    internal static class Samples
+    {
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "obtest-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            return dir + "/";
+        }
+
+        /// <summary>Runs stubs/Catalogs' installer stand-in: writes and registers the catalogues.</summary>
+        public static string Install(string folder = null, string extra = "")
+        {
+            folder = folder ?? NewFolder();
+            string output = Mono("SampleCatalogs.exe", "\"" + folder + "\" " + extra, null);
+            Assert.Contains("HKLM", output);
+            return folder;
+        }
+
+        /// <summary>The DRAMETRO catalogue's registered path, as Query and ALDCSupport know it.</summary>
+        public static string Drametro(string folder, string name = "NORDHOLZ")
+        {
+            return (folder + "DRAMETRO/" + name).Replace('/', '\\');
+        }
+
+        public static string Excel(string folder)
+        {
+            return folder + "XLS/Holzform/Holzform.xls";
+        }
+
+        /// <summary>Runs an exe of the test's output folder under mono and returns what it printed.</summary>
+        public static string Mono(string exe, string args, string input)
+        {
+            var info = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            using (var p = System.Diagnostics.Process.Start(info))
+            {
+                if (input != null) p.StandardInput.Write(input);
+                p.StandardInput.Close();
+                string output = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(120000), exe + " did not end");
+                Assert.Equal(0, p.ExitCode);
+                return output;
+            }
         }
     }
 }
