@@ -93,7 +93,7 @@ namespace ObjectBrowser.UserInterface
             this.infoLinkLbl.TabIndex = 8;
             this.infoLinkLbl.TabStop = true;
             this.infoLinkLbl.Text = "Info";
-            this.infoLinkLbl.TextAlign = System.Drawing.ContentAlignment.TopRight;
+            this.infoLinkLbl.TextAlign = System.Drawing.ContentAlignment.TopLeft;
             this.infoLinkLbl.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.infoLinkLbl_LinkClicked);
             // 
             // lblVersion
@@ -401,10 +401,13 @@ namespace ObjectBrowser.UserInterface
         {
             string link = e.Link.LinkData.ToString();
             try {
-                // Only a missing target is ignored; any other exception from Process.Start is not
-                // caught here.
+                // Only a missing target is ignored; on Unix a failed start goes on to xdg-open below,
+                // and any other exception from Process.Start is not caught here.
                 Process.Start( link );
             } catch( System.IO.FileNotFoundException ) {
+            } catch( System.ComponentModel.Win32Exception ) when( System.Environment.OSVersion.Platform == PlatformID.Unix ) {
+                // Mono does not hand a link on to xdg-open itself; the quotes keep '#' and '&'.
+                Process.Start( new ProcessStartInfo( "xdg-open", "\"" + link + "\"" ) { UseShellExecute = false } );
             }
         }
 

@@ -59,12 +59,18 @@ namespace ObjectBrowser.Tests
             int step = 0, tries = 0;
             timer.Tick += (s, e) =>
             {
-                if (step < steps.Length && steps[step]())
+                // a step may open a modal window whose loop runs the next steps, so each step is
+                // claimed before it runs and given back if it did not come true
+                int current = step;
+                if (current < steps.Length)
                 {
-                    step++;
-                    tries = 0;
+                    step = current + 1;
+                    if (steps[current]())
+                        tries = 0;
+                    else if (step == current + 1)
+                        step = current;
                 }
-                else if (++tries > 200)
+                if (++tries > 200)
                 {
                     // a step that never came true, or a window that stayed open after the last
                     timer.Stop();
