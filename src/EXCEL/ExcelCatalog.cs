@@ -64,7 +64,11 @@ namespace ObjectBrowser.EXCEL
         #endregion
 
         #region public
-        public void CreateModelObjectsByReader(OleDbDataReader reader, string sheetname)
+        /// <summary>
+        /// sheetRows, when given, holds every row of the sheet (its values joined by tabs), so that
+        /// a row of a filtered reader gets its position in the whole sheet.
+        /// </summary>
+        public void CreateModelObjectsByReader(OleDbDataReader reader, string sheetname, List<string> sheetRows = null)
         {
             // Column indices come from the catalogue configuration; if any is out of range, or a
             // row has a different field count, reading stops and no further models are added.
@@ -85,9 +89,10 @@ namespace ObjectBrowser.EXCEL
                     string code = values[_dbData.modelCodeColumnNum].ToString();
                     string file = values[_dbData.modelFileColumnNum].ToString();
 
-                    // line is the row position in the query result and is later used by
-                    // CreateDataSheet to find the row again.
-                    AddToWorklist(new ExcelModel(this, line, sheetname, name, code, file));
+                    // The row's position in the sheet is later used by CreateDataSheet to find the
+                    // row again.
+                    int sheetLine = sheetRows == null ? line : sheetRows.IndexOf(string.Join("\t", values));
+                    AddToWorklist(new ExcelModel(this, sheetLine, sheetname, name, code, file));
                 }
                 line++;
             }
@@ -274,8 +279,20 @@ namespace ObjectBrowser.EXCEL
                     command.Parameters.AddWithValue("@p" + i, "%" + pattern + "%");
                 }
 
+                // The whole sheet, so that each found row keeps its position in it.
+                List<string> sheetRows = new List<string>();
+                using (OleDbDataReader all = new OleDbCommand("SELECT * FROM [" + sheetname + "];", _connection).ExecuteReader())
+                {
+                    while (all.Read())
+                    {
+                        object[] values = new object[all.FieldCount];
+                        all.GetValues(values);
+                        sheetRows.Add(string.Join("\t", values));
+                    }
+                }
+
                 OleDbDataReader reader = command.ExecuteReader();
-                CreateModelObjectsByReader(reader, sheetname);
+                CreateModelObjectsByReader(reader, sheetname, sheetRows);
                 reader.Close();
 
                 _connection.Close();

@@ -112,6 +112,16 @@ namespace ObjectBrowser.Tests
         }
 
         [Fact]
+        public void FoundExcelModelsKeepTheirRowOfTheSheet()
+        {
+            ExcelCatalog catalog = Excel();
+            catalog.Find("Umeå", false);
+            ExcelModel found = catalog.Items.Cast<ExcelModel>().Single();
+            Assert.Equal(1, found.Line);
+            Assert.Equal("Regal Umeå", found.DataSheet.GetArrayOfValues()[0]);
+        }
+
+        [Fact]
         public void SketchUpCataloguesGetTheirModelsFromTheHost()
         {
             HostExports.Load();
