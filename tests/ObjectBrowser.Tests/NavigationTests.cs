@@ -25,23 +25,9 @@ namespace ObjectBrowser.Tests
             public void Clicked(BrowserForm f) { }
         }
 
-        private static IEnumerable<T> All<T>(Control c) where T : Control
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is T) yield return (T)child;
-                foreach (T t in All<T>(child)) yield return t;
-            }
-        }
-
-        private static string Header(ctrlObjectBrowser ob)
-        {
-            return All<Label>(ob).First(l => l.Text.StartsWith("Current page:")).Text;
-        }
-
         private static string[] Shown(ctrlObjectBrowser ob)
         {
-            return All<ListView>(ob).Single().Items.Cast<ListViewItem>().Select(i => ((Tile)i.Tag).Name).ToArray();
+            return Ui.All<ListView>(ob).Single().Items.Cast<ListViewItem>().Select(i => ((Tile)i.Tag).Name).ToArray();
         }
 
         private static ctrlObjectBrowser Browser(BrowserForm form, int perPage, int count, ObjectBrowserNavigationMode mode)
@@ -64,15 +50,15 @@ namespace ObjectBrowser.Tests
                 using (BrowserForm form = new BrowserForm())
                 {
                     ctrlObjectBrowser ob = Browser(form, 12, 14, ObjectBrowserNavigationMode.Pager);
-                    Assert.Equal("Current page: 1 / 2 (14 results)", Header(ob));
+                    Assert.Equal("Current page: 1 / 2 (14 results)", Ui.Header(ob));
                     Assert.Equal(12, Shown(ob).Length);
-                    Assert.Equal(new[] { "1", "2" }, All<NaviLabel>(ob).Select(l => l.Text).ToArray());
-                    Assert.Equal(new[] { "+" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
+                    Assert.Equal(new[] { "1", "2" }, Ui.All<NaviLabel>(ob).Select(l => l.Text).ToArray());
+                    Assert.Equal(new[] { "+" }, Ui.All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
 
                     ob.NavigateToPage(2);
-                    Assert.Equal("Current page: 2 / 2 (14 results)", Header(ob));
+                    Assert.Equal("Current page: 2 / 2 (14 results)", Ui.Header(ob));
                     Assert.Equal(new[] { "t12", "t13" }, Shown(ob));
-                    Assert.Equal(new[] { "-" }, All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
+                    Assert.Equal(new[] { "-" }, Ui.All<Button>(ob).Where(b => b.Tag != null).Select(b => b.Tag.ToString()).ToArray());
                 }
             });
         }
@@ -85,8 +71,8 @@ namespace ObjectBrowser.Tests
                 using (BrowserForm form = new BrowserForm())
                 {
                     ctrlObjectBrowser ob = Browser(form, 8, 10, ObjectBrowserNavigationMode.SimpleArrows);
-                    Button right = All<Button>(ob).Single(b => b.Name == "RightPager");
-                    Button left = All<Button>(ob).Single(b => b.Name == "LeftPager");
+                    Button right = Ui.All<Button>(ob).Single(b => b.Name == "RightPager");
+                    Button left = Ui.All<Button>(ob).Single(b => b.Name == "LeftPager");
                     Assert.Equal(8, Shown(ob).Length);
 
                     right.PerformClick();
@@ -95,7 +81,7 @@ namespace ObjectBrowser.Tests
                     Assert.Equal(Enumerable.Range(0, 8).Select(i => "t" + i), Shown(ob));
 
                     ctrlObjectBrowser few = Browser(form, 8, 3, ObjectBrowserNavigationMode.SimpleArrows);
-                    All<Button>(few).Single(b => b.Name == "RightPager").PerformClick();
+                    Ui.All<Button>(few).Single(b => b.Name == "RightPager").PerformClick();
                     Assert.Equal(new[] { "t0", "t1", "t2" }, Shown(few));
                 }
             });
@@ -116,7 +102,7 @@ namespace ObjectBrowser.Tests
                         form.LayoutManager.DisposeManagedBrowsers();
                         form.LayoutManager.ManageBrowser(Browser(form, 12, name == "A" ? 30 : 5, ObjectBrowserNavigationMode.Pager));
                     };
-                    Func<string> header = () => Header(form.LayoutManager.BrowserAt(0));
+                    Func<string> header = () => Ui.Header(form.LayoutManager.BrowserAt(0));
 
                     cm.ExecuteMainCommand(new MainCommand_Function(show, "A"));
                     cm.ExecuteSubCommand(new SubCommand_TurnPage(2, form.LayoutManager.BrowserAt(0)));
