@@ -14,6 +14,12 @@ namespace ObjectBrowser.Tests
     /// </summary>
     public class NavigationTests
     {
+        public NavigationTests()
+        {
+            // the form keeps its recent models and logs in the plug-in's working folder
+            new ObjectBrowserClass().SetWorkingDir(Samples.NewFolder());
+        }
+
         private sealed class Tile : IItem
         {
             public readonly string Name;
