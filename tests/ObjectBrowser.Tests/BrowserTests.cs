@@ -120,18 +120,18 @@ namespace ObjectBrowser.Tests
             string[][] sheet = null;
             Run(Ui.Shows(0, ob => Ui.Tiles(ob).Length == 2),
                 // the DRAMETRO brand: the second tile (Excel catalogues come first)
-                Ui.Do(() => Ui.Click(Ui.Browser().LayoutManager.BrowserAt(0), 1)),
+                Ui.Do(() => Ui.Click(View(), 1)),
                 Ui.Shows(0, ob => Ui.Tiles(ob).Length == 3),
                 Ui.Do(() =>
                 {
-                    ctrlObjectBrowser ob = Ui.Browser().LayoutManager.BrowserAt(0);
+                    ctrlObjectBrowser ob = View();
                     collections = Ui.Tiles(ob);
                     Ui.Click(ob, 0);
                 }),
                 Ui.Shows(0, ob => Ui.Header(ob).EndsWith("(14 results)")),
                 Ui.Do(() =>
                 {
-                    ctrlObjectBrowser ob = Ui.Browser().LayoutManager.BrowserAt(0);
+                    ctrlObjectBrowser ob = View();
                     header = Ui.Header(ob);
                     page1 = Ui.Tiles(ob);
                     Ui.All<Button>(ob).Single(b => "+".Equals(b.Tag)).PerformClick();
@@ -139,7 +139,7 @@ namespace ObjectBrowser.Tests
                 Ui.Shows(0, ob => Ui.Header(ob).StartsWith("Current page: 2 / 2")),
                 Ui.Do(() =>
                 {
-                    ctrlObjectBrowser ob = Ui.Browser().LayoutManager.BrowserAt(0);
+                    ctrlObjectBrowser ob = View();
                     page2 = Ui.Tiles(ob);
                     Ui.Click(ob, 0);
                 }),

@@ -23,13 +23,7 @@ namespace ObjectBrowser.Tests
 
             public DesignCenter(string workingDir)
             {
-                var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe") + "\" \"" + workingDir + "\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                };
-                _host = Process.Start(info);
+                _host = Samples.Start("Host.exe", "\"" + workingDir + "\"");
                 _host.OutputDataReceived += (s, e) => { lock (_printed) _printed.AppendLine(e.Data); };
                 _host.BeginOutputReadLine();
             }

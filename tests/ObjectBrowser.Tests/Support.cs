@@ -149,22 +149,16 @@ namespace ObjectBrowser.Tests
                 .Invoke(lv, new object[] { EventArgs.Empty });
         }
 
+        /// <summary>True once the form shows a browser view at that index that meets the condition.</summary>
         public static Func<bool> Shows(int browser, Func<ctrlObjectBrowser, bool> condition)
         {
             return () =>
             {
                 BrowserForm f = Browser();
-                return f != null && Count(f) > browser
-                    && condition(f.LayoutManager.BrowserAt(browser));
+                if (f == null) return false;
+                try { return condition(f.LayoutManager.BrowserAt(browser)); }
+                catch (ArgumentOutOfRangeException) { return false; }
             };
-        }
-
-        private static int Count(BrowserForm f)
-        {
-            int n = 0;
-            try { while (true) { f.LayoutManager.BrowserAt(n); n++; } }
-            catch (ArgumentOutOfRangeException) { }
-            return n;
         }
     }
 
@@ -241,7 +235,7 @@ namespace ObjectBrowser.Tests
         public static string Install(string folder = null, string extra = "")
         {
             folder = folder ?? NewFolder();
-            string output = Mono("SampleCatalogs.exe", "\"" + folder + "\" " + extra, null);
+            string output = Mono("SampleCatalogs.exe", "\"" + folder + "\" " + extra);
             Assert.Contains("HKLM", output);
             return folder;
         }
@@ -257,18 +251,22 @@ namespace ObjectBrowser.Tests
             return folder + "XLS/Holzform/Holzform.xls";
         }
 
-        /// <summary>Runs an exe of the test's output folder under mono and returns what it printed.</summary>
-        public static string Mono(string exe, string args, string input)
+        /// <summary>Starts an exe of the test's output folder under mono, its input and output redirected.</summary>
+        public static System.Diagnostics.Process Start(string exe, string args)
         {
-            var info = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args)
+            return System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
-            };
-            using (var p = System.Diagnostics.Process.Start(info))
+            });
+        }
+
+        /// <summary>Runs an exe of the test's output folder under mono and returns what it printed.</summary>
+        public static string Mono(string exe, string args)
+        {
+            using (var p = Start(exe, args))
             {
-                if (input != null) p.StandardInput.Write(input);
                 p.StandardInput.Close();
                 string output = p.StandardOutput.ReadToEnd();
                 Assert.True(p.WaitForExit(120000), exe + " did not end");
