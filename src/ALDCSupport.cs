@@ -361,6 +361,11 @@ namespace ObjectBrowser
 			{
 				return;
 			}
+			finally
+			{
+				// Also when the export or the placement throws.
+				ModelPreviewPanel.StopAccutransModule();
+			}
         }
         /// <summary>
         /// key points for designcenter-dll connection

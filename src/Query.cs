@@ -219,8 +219,8 @@ namespace ObjectBrowser
                                     String manufacturer = tempspllitted[tempspllitted.Length - 1].ToLower();
                                     // Must run before the catalog is created, because the catalog
                                     // receives _excelDatabaseData. If config.xml is missing or
-                                    // unreadable, that field keeps its previous value, either the
-                                    // prior folder's settings or the defaults.
+                                    // unreadable, that field holds the defaults, not the prior
+                                    // folder's settings.
                                     ProcessConfigFile(companies[i] + "\\config.xml");
                                     _dataproviders.Add(new ExcelCatalog(repairitems[0], _excelDatabaseData));
                                 }
@@ -252,7 +252,7 @@ namespace ObjectBrowser
             }
             catch (Exception e)
             {
-                
+                _excelDatabaseData = new ExcelDbData();
             }
         }
 

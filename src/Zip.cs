@@ -115,7 +115,8 @@ namespace ObjectBrowser
             Stream partStream = part.GetStream();
 
             string result;
-            using (StreamReader rdr = new StreamReader(partStream))
+            // Text is stored in the system default code page (AddFile), so it is read back in it.
+            using (StreamReader rdr = new StreamReader(partStream, System.Text.Encoding.Default))
             {
                 result = rdr.ReadToEnd();
             }
@@ -277,7 +278,7 @@ namespace ObjectBrowser
                     ZipPackage package = GetPackage(packagePath);
 
                     // Text is stored in the system default code page, and GetFileAsString reads it
-                    // back through a StreamReader.
+                    // back in the same code page.
                     byte[] byteData = System.Text.Encoding.Default.GetBytes(strData);
 
                     using (Stream stream = new MemoryStream(byteData))

@@ -67,9 +67,11 @@ namespace ObjectBrowser.BRALARA
         protected override Image CreateLogo()
         {
 
+            // A copy, so that the image outlives the stream.
             using (Stream stream = GetType().Assembly.GetManifestResourceStream("ObjectBrowser.Resources.bralaralogo.jpg"))
+            using (Image fromStream = Image.FromStream(stream))
             {
-                return Image.FromStream(stream);
+                return new Bitmap(fromStream);
             }
         }
 
@@ -197,37 +199,45 @@ namespace ObjectBrowser.BRALARA
             lock (_syncRoot)
             {
                 _connection.Open();
-                props = new ItemDataSheet();
+                try
+                {
+                    props = new ItemDataSheet();
 
-                // Column names are read from the schema so each value gets its header label; this
-                // assumes the schema lists columns in the same order as the reader returns them.
-                DataTable schema = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, sheetname });
-                string[] columnNames = new string[schema.Rows.Count];
-                for (int i = 0; i < schema.Rows.Count; ++i)
-                    columnNames[i] = (string)(schema.Rows[i]["COLUMN_NAME"]);
+                    // Column names are read from the schema so each value gets its header label; the
+                    // schema lists the columns by name, and ORDINAL_POSITION (from 1) is their place in
+                    // the row.
+                    DataTable schema = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, sheetname });
+                    string[] columnNames = new string[schema.Rows.Count];
+                    for (int i = 0; i < schema.Rows.Count; ++i)
+                        columnNames[Convert.ToInt32(schema.Rows[i]["ORDINAL_POSITION"]) - 1] = (string)(schema.Rows[i]["COLUMN_NAME"]);
 
-                OleDbCommand command = new OleDbCommand("SELECT * FROM[" + sheetname + "];", _connection);
-                OleDbDataReader reader = command.ExecuteReader();
+                    OleDbCommand command = new OleDbCommand("SELECT * FROM[" + sheetname + "];", _connection);
+                    OleDbDataReader reader = command.ExecuteReader();
 
-                // The reader only moves forward, so it skips line rows and then reads the target
-                // row; for line 4 that is five Read calls in total.
-                for (int i = 0; i < line; ++i)
+                    // The reader only moves forward, so it skips line rows and then reads the target
+                    // row; for line 4 that is five Read calls in total.
+                    for (int i = 0; i < line; ++i)
+                        reader.Read();
+
                     reader.Read();
+                    object[] values = new object[reader.FieldCount];
+                    reader.GetValues(values);
 
-                reader.Read();
-                object[] values = new object[reader.FieldCount];
-                reader.GetValues(values);
+                    for (int i = 0; i < reader.FieldCount; ++i)
+                        props.AddProperty(columnNames[i], values[i].ToString());
 
-                for (int i = 0; i < reader.FieldCount; ++i)
-                    props.AddProperty(columnNames[i], values[i].ToString());
-
-                // The model path is relative to the workbook's folder and is taken from the last
-                // column.
-                string modelfile = Path.GetDirectoryName(_connection.DataSource);
-                modelfile = modelfile + "\\" + values[reader.FieldCount - 1].ToString();
-                props.AccutransModelData = new FileModelData(modelfile, InType._3DSTUDIO);
-                reader.Close();
-                _connection.Close();
+                    // The model path is relative to the workbook's folder and is taken from the last
+                    // column.
+                    string modelfile = Path.GetDirectoryName(_connection.DataSource);
+                    modelfile = modelfile + "\\" + values[reader.FieldCount - 1].ToString();
+                    props.AccutransModelData = new FileModelData(modelfile, InType._3DSTUDIO);
+                    reader.Close();
+                }
+                finally
+                {
+                    // Also when reading fails, so that later calls can open the connection again.
+                    _connection.Close();
+                }
             }
             return props;
         }
@@ -239,44 +249,63 @@ namespace ObjectBrowser.BRALARA
             lock (_syncRoot)
             {
                 _connection.Open();
-                DataTable schema = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, sheetname });
-                string[] columnNames = new string[schema.Rows.Count];
-                for (int i = 0; i < schema.Rows.Count; ++i)
+                try
                 {
-                    string name = schema.Rows[i]["COLUMN_NAME"].ToString ();
-                    // Each column gets its own positional placeholder, because OLE DB binds ? by
-                    // position and ignores the parameter names.
-                    columnNames[i] = "[" + name + "] LIKE ?";
+                    DataTable schema = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, sheetname });
+                    string[] columnNames = new string[schema.Rows.Count];
+                    for (int i = 0; i < schema.Rows.Count; ++i)
+                    {
+                        string name = schema.Rows[i]["COLUMN_NAME"].ToString ();
+                        // Each column gets its own positional placeholder, because OLE DB binds ? by
+                        // position and ignores the parameter names.
+                        columnNames[i] = "[" + name + "] LIKE ?";
+                    }
+                    // Joins the conditions as "[A] LIKE ? OR [B] LIKE ?"; Aggregate throws if the
+                    // sheet has no columns.
+                    string allcolumns = columnNames.Aggregate((full, appended) => full + " OR " + appended);
+
+                    OleDbCommand command = new OleDbCommand("SELECT * FROM [" + sheetname + "] WHERE " + allcolumns + ";", _connection);
+                    // One value per placeholder; %pattern% makes a substring match.
+                    for (int i = 0; i < columnNames.Length; ++i)
+                        command.Parameters.AddWithValue("@p" + i, "%" + pattern + "%");
+
+                    // The whole sheet, so that each found row keeps its position in it.
+                    List<string> sheetRows = new List<string>();
+                    using (OleDbDataReader all = new OleDbCommand("SELECT * FROM [" + sheetname + "];", _connection).ExecuteReader())
+                    {
+                        while (all.Read())
+                        {
+                            object[] values = new object[all.FieldCount];
+                            all.GetValues(values);
+                            sheetRows.Add(string.Join("\t", values));
+                        }
+                    }
+                    OleDbDataReader reader = command.ExecuteReader();
+
+                    // Line counts only the matching rows; each model gets its row in the whole sheet,
+                    // as CreateDataSheet reads it.
+                    int Line = 0;
+                    while (reader.Read())
+                    {
+                        object[] values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+
+                        string name = values[1].ToString();
+                        string id = values[0].ToString();
+                        string modelFile = values[2].ToString();
+
+                        BralaraModel smodel = new BralaraModel(this, sheetRows.IndexOf(string.Join("\t", values)), sheetname, name, id, modelFile);
+
+                        AddToWorklist(smodel);
+                        ++Line;
+                    }
+                    reader.Close();
                 }
-                // Joins the conditions as "[A] LIKE ? OR [B] LIKE ?"; Aggregate throws if the
-                // sheet has no columns.
-                string allcolumns = columnNames.Aggregate((full, appended) => full + " OR " + appended);
-
-                OleDbCommand command = new OleDbCommand("SELECT * FROM [" + sheetname + "] WHERE " + allcolumns + ";", _connection);
-                // One value per placeholder; %pattern% makes a substring match.
-                for (int i = 0; i < columnNames.Length; ++i)
-                    command.Parameters.AddWithValue("@p" + i, "%" + pattern + "%");
-                OleDbDataReader reader = command.ExecuteReader();
-
-                // Line counts only the matching rows, not positions in the sheet, so it can differ
-                // from the row indexes that ExtractSheet produces.
-                int Line = 0;
-                while (reader.Read())
+                finally
                 {
-                    object[] values = new object[reader.FieldCount];
-                    reader.GetValues(values);
-
-                    string name = values[1].ToString();
-                    string id = values[0].ToString();
-                    string modelFile = values[2].ToString();
-
-                    BralaraModel smodel = new BralaraModel(this, Line, sheetname, name, id, modelFile);
-
-                    AddToWorklist(smodel);
-                    ++Line;
+                    // Also when reading fails, so that later calls can open the connection again.
+                    _connection.Close();
                 }
-                reader.Close();
-                _connection.Close();
             }
         }
         #endregion

@@ -167,15 +167,18 @@ namespace ObjectBrowser.DRAMETRO
                 collectionReader.Close();
                 collectionReader.Dispose();
                 command.Dispose();
-
-                CloseConnection();
             }
             catch (Exception)
             {
             }
+            finally
+            {
+                // Also after a row that fails to read, so later queries can open the connection.
+                CloseConnection();
+            }
         }
         /// <summary>
-        /// The pattern "*" drops the join and text filter, so the query keeps only the valid-model
+        /// The pattern "*" drops the text filter, so the query keeps the join and the valid-model
         /// clause.
         /// </summary>
         void FindInCollections(string pattern)
@@ -187,7 +190,7 @@ namespace ObjectBrowser.DRAMETRO
                 string filter;
                 if (pattern == "*")
                 {
-                    filter = "WHERE ";
+                    filter = "WHERE Objekt.ObjektTyp = ObjektTyp.ObjektTyp AND ";
                 }
                 else
                 {
@@ -284,11 +287,14 @@ namespace ObjectBrowser.DRAMETRO
                 }
 
                 command.Dispose();
-                CloseConnection();
             }
             catch
             {
 
+            }
+            finally
+            {
+                CloseConnection();
             }
         }
 
@@ -303,9 +309,10 @@ namespace ObjectBrowser.DRAMETRO
             {
                 if (!File.Exists(InfoFilePath))
                 {
+                    StreamWriter writer = null;
                     try
                     {
-                        StreamWriter writer = new StreamWriter(InfoFilePath);
+                        writer = new StreamWriter(InfoFilePath);
                         OpenConnection();
                         OleDbCommand command = _connection.CreateCommand();
                         string filter = "WHERE " + _filter_to_valid_models;
@@ -329,6 +336,13 @@ namespace ObjectBrowser.DRAMETRO
                     }
                     catch (Exception)
                     {
+                        // No partial file is left behind, so the next run counts again.
+                        CloseConnection();
+                        if (writer != null)
+                        {
+                            writer.Close();
+                            File.Delete(InfoFilePath);
+                        }
                     }
                 }
                 else
@@ -431,10 +445,13 @@ namespace ObjectBrowser.DRAMETRO
                 string filter = "WHERE ObjektTyp=" + collection_id + " AND " + _filter_to_valid_models;
 
                 FillFromCommandString("SELECT ObjektID,Bezeichnung,Artikelnummer, Einbauhoehe FROM [Objekt] " + filter);
-                CloseConnection();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                CloseConnection();
             }
         }
 

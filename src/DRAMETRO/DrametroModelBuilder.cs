@@ -158,9 +158,10 @@ namespace ObjectBrowser.DRAMETRO
         }
 
         /// <summary>
-        /// The generated names are 8 characters long, drawn from a 35-character set. They are not
-        /// checked against existing names, so a repeat is unlikely but possible. The static Random
-        /// is shared so that calls in quick succession do not repeat the same sequence.
+        /// The generated names are 8 characters long, drawn from a 35-character set, the first from
+        /// its 25 letters. They are not checked against existing names, so a repeat is unlikely but
+        /// possible. The static Random is shared so that calls in quick succession do not repeat
+        /// the same sequence.
         /// </summary>
         private static string GenerateRandomMaterialName()
         {
@@ -169,7 +170,8 @@ namespace ObjectBrowser.DRAMETRO
             Random r = _random;
             for (int i = 0; i < 8; i++)
             {
-                randname[i] = valid_chars[r.Next(0, valid_chars.Length)];
+                // A VRML name must not begin with a digit, so the first character is a letter.
+                randname[i] = valid_chars[r.Next(0, i == 0 ? valid_chars.IndexOf('0') : valid_chars.Length)];
             }
             return new string(randname);
         }

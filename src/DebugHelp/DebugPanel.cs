@@ -14,6 +14,8 @@ namespace ObjectBrowser.DebugHelp
 
         public void Clear() {
             flowPanel.SuspendLayout();
+            for( int i = flowPanel.Controls.Count - 1; i >= 0; i-- )
+                flowPanel.Controls[i].Dispose();
             flowPanel.Controls.Clear();
             flowPanel.ResumeLayout();
         }
@@ -34,6 +36,7 @@ namespace ObjectBrowser.DebugHelp
         public void DelInfo( ThreadInfo ti ) {
             flowPanel.SuspendLayout();
             flowPanel.Controls.Remove( ti );
+            ti.Dispose();
             flowPanel.ResumeLayout();
         }
 

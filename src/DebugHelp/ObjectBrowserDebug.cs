@@ -21,11 +21,11 @@ public static class ObjectBrowserDebug
         internal static void LogThread( Thread t )
         {
             ThreadInfo ti;
+            // Invoke waits until the UI thread has created the entry, because the ThreadInfo is
+            // needed as the dictionary value; the lock is taken only after the wait, so the UI
+            // thread can take it meanwhile. StartPanel must have run first.
+            ti = (ThreadInfo)_panel.Invoke( new AddThreadUIFunction( _panel.AddInfo ), t );
             lock( _syncRoot ) {
-                // Invoke waits until the UI thread has created the entry, because the ThreadInfo
-                // is needed as the dictionary value; the lock is held during the wait. StartPanel
-                // must have run first.
-                ti = (ThreadInfo)_panel.Invoke( new AddThreadUIFunction( _panel.AddInfo ), t );
                 _loggedThreads[t] = ti;
             }
         }
@@ -33,8 +33,10 @@ public static class ObjectBrowserDebug
         [Conditional( "DEBUG" )]
         internal static void RemoveThread( Thread t ) {
             lock( _syncRoot ) {
-                if( _panel != null )
-                    _panel.BeginInvoke( new DelThreadUIFunction( _panel.DelInfo ), _loggedThreads[t] );
+                // A thread whose entry a clear or restart has dropped has nothing left to remove.
+                ThreadInfo ti;
+                if( _panel != null && _loggedThreads.TryGetValue( t, out ti ) )
+                    _panel.BeginInvoke( new DelThreadUIFunction( _panel.DelInfo ), ti );
                 _loggedThreads.Remove( t );
             }
         }
@@ -42,11 +44,11 @@ public static class ObjectBrowserDebug
         [Conditional( "DEBUG" )]
         internal static void SetText( string text ) {
             lock(_syncRoot) {
-                if( _panel != null ) {
-                    Thread t = Thread.CurrentThread;
-                    // The calling thread must have been registered by LogThread, or the lookup
-                    // throws KeyNotFoundException.
-                    _panel.BeginInvoke( new TextSetter( _loggedThreads[t].SetText ), text );
+                ThreadInfo ti;
+                // A thread that LogThread did not register, or whose entry a clear dropped, shows
+                // nothing.
+                if( _panel != null && _loggedThreads.TryGetValue( Thread.CurrentThread, out ti ) ) {
+                    _panel.BeginInvoke( new TextSetter( ti.SetText ), text );
                 }
             }
         }
@@ -54,9 +56,9 @@ public static class ObjectBrowserDebug
         [Conditional( "DEBUG" )]
         internal static void SetCount( int count ) {
             lock( _syncRoot ) {
-                if( _panel != null ) {
-                    Thread t = Thread.CurrentThread;
-                    _panel.BeginInvoke( new IntSetter( _loggedThreads[t].SetCount ), count );
+                ThreadInfo ti;
+                if( _panel != null && _loggedThreads.TryGetValue( Thread.CurrentThread, out ti ) ) {
+                    _panel.BeginInvoke( new IntSetter( ti.SetCount ), count );
                 }
             }
         }

@@ -189,50 +189,58 @@ namespace ObjectBrowser.EXCEL
             lock (_syncRoot)
             {
                 _connection.Open();
-
-                result = new ItemDataSheet();
-
-                DataTable columns = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,
-                    new object[] { null, null, sheetname, null });
-
-                string[] columnNames = new string[columns.Rows.Count];
-                for (int i = 0; i < columns.Rows.Count; i++)
+                try
                 {
-                    columnNames[i] = (string)columns.Rows[i]["COLUMN_NAME"];
-                }
+                    result = new ItemDataSheet();
 
-                OleDbCommand command = new OleDbCommand("SELECT * FROM[" + sheetname + "];", _connection);
-                OleDbDataReader reader = command.ExecuteReader();
+                    DataTable columns = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,
+                        new object[] { null, null, sheetname, null });
 
-                // skip to the requested line
-                for (int i = 0; i < line; i++)
-                {
+                    string[] columnNames = new string[columns.Rows.Count];
+                    for (int i = 0; i < columns.Rows.Count; i++)
+                    {
+                        // The schema lists the columns by name; ORDINAL_POSITION (from 1) is their
+                        // place in the row.
+                        columnNames[Convert.ToInt32(columns.Rows[i]["ORDINAL_POSITION"]) - 1] = (string)columns.Rows[i]["COLUMN_NAME"];
+                    }
+
+                    OleDbCommand command = new OleDbCommand("SELECT * FROM[" + sheetname + "];", _connection);
+                    OleDbDataReader reader = command.ExecuteReader();
+
+                    // skip to the requested line
+                    for (int i = 0; i < line; i++)
+                    {
+                        reader.Read();
+                    }
                     reader.Read();
+
+                    object[] values = new object[reader.FieldCount];
+                    reader.GetValues(values);
+
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        result.AddProperty(columnNames[i], values[i].ToString());
+                    }
+
+                    // Model files are resolved relative to the spreadsheet's folder.
+                    string modelPath = Path.GetDirectoryName(_connection.DataSource);
+                    modelPath = modelPath + "\\" + values[_dbData.modelFileColumnNum].ToString();
+
+                    // Data format 1 means SketchUp files, which are converted to 3DS before loading.
+                    if (_dbData.dataformat == 1)
+                    {
+                        modelPath = ArchlineXP.ConvertSkpTo3DS(modelPath);
+                    }
+
+                    result.AccutransModelData = new FileModelData(modelPath, InType._3DSTUDIO);
+
+                    reader.Close();
                 }
-                reader.Read();
-
-                object[] values = new object[reader.FieldCount];
-                reader.GetValues(values);
-
-                for (int i = 0; i < reader.FieldCount; i++)
+                finally
                 {
-                    result.AddProperty(columnNames[i], values[i].ToString());
+                    // Also when reading fails, so that later calls can open the connection again.
+                    _connection.Close();
                 }
-
-                // Model files are resolved relative to the spreadsheet's folder.
-                string modelPath = Path.GetDirectoryName(_connection.DataSource);
-                modelPath = modelPath + "\\" + values[_dbData.modelFileColumnNum].ToString();
-
-                // Data format 1 means SketchUp files, which are converted to 3DS before loading.
-                if (_dbData.dataformat == 1)
-                {
-                    modelPath = ArchlineXP.ConvertSkpTo3DS(modelPath);
-                }
-
-                result.AccutransModelData = new FileModelData(modelPath, InType._3DSTUDIO);
-
-                reader.Close();
-                _connection.Close();
             }
 
             return result;
@@ -258,44 +266,49 @@ namespace ObjectBrowser.EXCEL
             lock (_syncRoot)
             {
                 _connection.Open();
-
-                DataTable columns = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,
-                    new object[] { null, null, sheetname, null });
-
-                string[] conditions = new string[columns.Rows.Count];
-                for (int i = 0; i < columns.Rows.Count; i++)
+                try
                 {
-                    string columnName = columns.Rows[i]["COLUMN_NAME"].ToString();
-                    conditions[i] = "[" + columnName + "] LIKE ?";
-                }
+                    DataTable columns = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,
+                        new object[] { null, null, sheetname, null });
 
-                // Matches a row if any column contains the pattern; each LIKE gets its own
-                // positional parameter, because OLE DB binds by order.
-                string condition = conditions.Aggregate((full, appended) => full + " OR " + appended);
-
-                OleDbCommand command = new OleDbCommand("SELECT * FROM [" + sheetname + "] WHERE " + condition + ";", _connection);
-                for (int i = 0; i < conditions.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, "%" + pattern + "%");
-                }
-
-                // The whole sheet, so that each found row keeps its position in it.
-                List<string> sheetRows = new List<string>();
-                using (OleDbDataReader all = new OleDbCommand("SELECT * FROM [" + sheetname + "];", _connection).ExecuteReader())
-                {
-                    while (all.Read())
+                    string[] conditions = new string[columns.Rows.Count];
+                    for (int i = 0; i < columns.Rows.Count; i++)
                     {
-                        object[] values = new object[all.FieldCount];
-                        all.GetValues(values);
-                        sheetRows.Add(string.Join("\t", values));
+                        string columnName = columns.Rows[i]["COLUMN_NAME"].ToString();
+                        conditions[i] = "[" + columnName + "] LIKE ?";
                     }
+
+                    // Matches a row if any column contains the pattern; each LIKE gets its own
+                    // positional parameter, because OLE DB binds by order.
+                    string condition = conditions.Aggregate((full, appended) => full + " OR " + appended);
+
+                    OleDbCommand command = new OleDbCommand("SELECT * FROM [" + sheetname + "] WHERE " + condition + ";", _connection);
+                    for (int i = 0; i < conditions.Length; i++)
+                    {
+                        command.Parameters.AddWithValue("@p" + i, "%" + pattern + "%");
+                    }
+
+                    // The whole sheet, so that each found row keeps its position in it.
+                    List<string> sheetRows = new List<string>();
+                    using (OleDbDataReader all = new OleDbCommand("SELECT * FROM [" + sheetname + "];", _connection).ExecuteReader())
+                    {
+                        while (all.Read())
+                        {
+                            object[] values = new object[all.FieldCount];
+                            all.GetValues(values);
+                            sheetRows.Add(string.Join("\t", values));
+                        }
+                    }
+
+                    OleDbDataReader reader = command.ExecuteReader();
+                    CreateModelObjectsByReader(reader, sheetname, sheetRows);
+                    reader.Close();
                 }
-
-                OleDbDataReader reader = command.ExecuteReader();
-                CreateModelObjectsByReader(reader, sheetname, sheetRows);
-                reader.Close();
-
-                _connection.Close();
+                finally
+                {
+                    // Also when reading fails, so that later calls can open the connection again.
+                    _connection.Close();
+                }
             }
         }
         #endregion

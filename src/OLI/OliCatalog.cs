@@ -58,9 +58,11 @@ namespace ObjectBrowser.OLI
 
       Image ret = null;
 
+      // A copy, so that the image outlives the stream.
       using (Stream strm = this.GetType().Assembly.GetManifestResourceStream("ObjectBrowser.Resources.olilogo.jpg"))
+      using (Image fromStream = Image.FromStream(strm))
       {
-        ret = Image.FromStream(strm);
+        ret = new Bitmap(fromStream);
       }
             
       return ret;

@@ -25,7 +25,7 @@ namespace ObjectBrowser.UserInterface
         public BitmapButton(string imagePath)
         {
             CreateStyle();
-            if (File.Exists(imagePath)) { this.Image = new Bitmap(imagePath); }
+            if (File.Exists(imagePath)) { SetImage(imagePath); }
             else { this.Image = new Bitmap(SystemIcons.Error.ToBitmap()); }
             this.Size = this.Image.Size;
         }
@@ -46,7 +46,11 @@ namespace ObjectBrowser.UserInterface
             CreateStyle();
             try
             {
-                this.Image = new Bitmap(datastream);
+                // A copy, so that the image outlives the stream, which the callers close.
+                using (Bitmap fromStream = new Bitmap(datastream))
+                {
+                    this.Image = new Bitmap(fromStream);
+                }
             }
             catch (Exception)
             {

@@ -99,6 +99,7 @@ namespace ObjectBrowser.UserInterface
         _current = _before.Pop();
         _current.Execute(this);
       }
+      ValidateButtons();
     }
 
     public void Redo()
@@ -110,6 +111,7 @@ namespace ObjectBrowser.UserInterface
         _current = _after.Pop();
         _current.Execute(this);
       }
+      ValidateButtons();
     }
 
     public void ExecuteSubCommand(SubCommand sc)
@@ -131,6 +133,7 @@ namespace ObjectBrowser.UserInterface
       _current = cmd;
       // Any new command drops the forward history, so Redo only has work right after an Undo.
       _after.Clear();
+      ValidateButtons();
     }
 
     #endregion

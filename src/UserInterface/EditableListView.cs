@@ -71,8 +71,10 @@ namespace ObjectBrowser.UserInterface
             this.editBox.Hide();
             this.editBox.Text = "";
 
-            using( Stream stream = GetType().Assembly.GetManifestResourceStream( "ObjectBrowser.Resources.pencil_16.ico" ) ) {
-                pencilImage = new Bitmap( stream );
+            // A copy, so that the image outlives the stream.
+            using( Stream stream = GetType().Assembly.GetManifestResourceStream( "ObjectBrowser.Resources.pencil_16.ico" ) )
+            using( Bitmap fromStream = new Bitmap( stream ) ) {
+                pencilImage = new Bitmap( fromStream );
             }
         }
 
@@ -169,6 +171,7 @@ namespace ObjectBrowser.UserInterface
             int n = this.X; // number of column
             int wtotal = 0;
             int ww = 0;
+            subItemSelected = 0;
             for( int i = 0; i < this.Columns.Count; i++ ) {
                 ww += Columns[i].Width;
                 if( ( n > wtotal ) & ( n < ww ) ) {
@@ -177,8 +180,8 @@ namespace ObjectBrowser.UserInterface
                 }
                 wtotal = ww;
             }
-            // When no column matched, e.g. X exactly 150 or past 370, subItemSelected keeps its
-            // value from an earlier double-click.
+            // When no column matched, e.g. X exactly 150 or past 370, subItemSelected stays 0 and
+            // no edit box opens.
             if( subItemSelected == 0 || li.Index != 3 )
                 return; // don't show editbox for names or anything except the fourth item (model data value) (index 3)
             subItemText = li.SubItems[subItemSelected].Text; // Text in the subitem

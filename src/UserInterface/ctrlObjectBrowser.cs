@@ -475,7 +475,7 @@ namespace ObjectBrowser.UserInterface
 			int panelObjectsHeight = verticalSpace - browserHeader.Height;
 			if (_navigationMode == ObjectBrowserNavigationMode.Pager)
 			{
-				panelObjectsHeight += browseNavigator.Height;
+				panelObjectsHeight -= browseNavigator.Height;
 			}
 			panelObjects.Size = new Size(panelObjects.Width, panelObjectsHeight);
 			browseNavigator.Location = new Point(0, browserHeader.Height + panelObjects.Height);

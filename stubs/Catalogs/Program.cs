@@ -1,7 +1,8 @@
 // Stand-in for the catalogue installers (not product code): writes sample catalogues into a folder
 // and registers them in the registry the way their installers would.
 //   SampleCatalogs.exe <folder>            DRAMETRO catalogue NORDHOLZ and Excel catalogue Holzform
-//   SampleCatalogs.exe <folder> drametro2  adds a second DRAMETRO catalogue, SUEDSTERN
+//   SampleCatalogs.exe <folder> drametro2  adds a second DRAMETRO catalogue, SUEDSTERN, with no Info
+//                                          row, a model without article number and a nameless collection
 //   SampleCatalogs.exe --unregister        removes the registrations again (files stay)
 // Under Mono the registry is a file store: HKLM in /etc/mono/registry/LocalMachine, HKCU in
 // ~/.mono/registry/CurrentUser (key folders in lower case, values in values.xml).

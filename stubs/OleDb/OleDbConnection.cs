@@ -75,7 +75,8 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// OleDbSchemaGuid.Tables: a TABLE_NAME row per table, by name. OleDbSchemaGuid.Columns: a
-        /// TABLE_NAME, COLUMN_NAME row per column, in table order. restrictions as in OLE DB:
+        /// TABLE_NAME, COLUMN_NAME, ORDINAL_POSITION (from 1) row per column, listed by column name
+        /// as Jet lists them. restrictions as in OLE DB:
         /// { catalog, schema, table, column or table type }; null means any.
         /// </summary>
         public DataTable GetOleDbSchemaTable(Guid schema, object[] restrictions)
@@ -101,13 +102,14 @@ namespace System.Data.OleDb
             {
                 result.TableName = "Columns";
                 result.Columns.Add("COLUMN_NAME", typeof(string));
+                result.Columns.Add("ORDINAL_POSITION", typeof(long));
                 foreach (JetTable table in tables)
                 {
-                    foreach (string column in table.Columns)
+                    foreach (string column in table.Columns.OrderBy(c => c, StringComparer.OrdinalIgnoreCase))
                     {
                         if (columnName == null || string.Equals(column, columnName, StringComparison.OrdinalIgnoreCase))
                         {
-                            result.Rows.Add(table.Name, column);
+                            result.Rows.Add(table.Name, column, (long)table.Columns.IndexOf(column) + 1);
                         }
                     }
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using ObjectBrowser.DRAMETRO;
 using ObjectBrowser.EXCEL;
@@ -119,6 +120,27 @@ namespace ObjectBrowser.Tests
             ExcelModel found = catalog.Items.Cast<ExcelModel>().Single();
             Assert.Equal(1, found.Line);
             Assert.Equal("Regal Umeå", found.DataSheet.GetArrayOfValues()[0]);
+
+            // each value under its own column's name, though Jet lists the columns by name
+            ListView sheet = new ListView();
+            found.DataSheet.FillListView(sheet, new Label());
+            Assert.Equal(new[] { "Name|Regal Umeå", "Code|HF-R02", "File|regal_umea.3ds" },
+                sheet.Items.Cast<ListViewItem>().Take(3).Select(i => i.Text + "|" + i.SubItems[1].Text));
+        }
+
+        [Fact]
+        public void ARowThatFailsEndsItsListingButNotTheCatalogue()
+        {
+            Samples.Install(_folder, "drametro2");
+            DrametroManufacturer suedstern = (DrametroManufacturer)new Query().FindProvider(Samples.Drametro(_folder, "SUEDSTERN"));
+            // no Info row: no version, yet the collections are counted
+            Assert.Equal("", suedstern.DatabaseVersion);
+            // a model without article number ends its collection, a nameless collection the brand
+            suedstern.ExtractCollection(3);
+            suedstern.ExtractManufacturer();
+            suedstern.ExtractCollection(1);
+            Assert.Equal(new[] { "Bürostühle", "Schreibtische", "Hocker", "Drehstuhl Merkur", "Drehstuhl Venus", "Drehstuhl Mars" },
+                suedstern.Items.Select(i => i.Properties[1].Text));
         }
 
         [Fact]

@@ -115,10 +115,13 @@ namespace ObjectBrowser.Tests
                 // handed to the host, the preview stays until the design center lets it go
                 Assert.True(File.Exists(preview), preview);
                 string placed = dc.Give("download " + drametro + "|21", "AdxPositObject");
+                string all = dc.Give("find *");
                 dc.Give("stop");
                 Assert.Equal(0, dc.Quit());
 
                 Assert.Contains("results: 1", found);
+                // every valid model once, whatever its collection
+                Assert.Contains("results: 20", all);
                 Assert.Contains("result 0: name=Wandregal Orion id=21 provider=" + drametro + " logo=" + drametro + "\\MM\\NORDHOLZ.jpg", found);
                 Assert.Contains("datasheet=Nordholz | Schränke | NH-1021 | 0.75 m", found);
                 Assert.Contains("name=\"Wandregal Orion\" code=\"NH-1021\" description=\"Schränke\" value=\"Nordholz\" relheight=0.75 exists=yes", placed);

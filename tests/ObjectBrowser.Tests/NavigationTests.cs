@@ -124,6 +124,10 @@ namespace ObjectBrowser.Tests
                     Assert.Equal("Current page: 1 / 3 (30 results)", header());
                     cm.Undo();
                     Assert.Equal(4, shown.Count);
+                    // the back and forward buttons tell whether there is a step to go to
+                    SplitContainer history = Ui.All<SplitContainer>(Ui.All<BrowseHistoryButton>(form).Single()).Single();
+                    Control[] backForward = { history.Panel1.Controls[0], history.Panel2.Controls[0] };
+                    Assert.Equal(new[] { false, true }, backForward.Select(b => b.Enabled));
 
                     cm.Redo();
                     Assert.Equal("Current page: 2 / 3 (30 results)", header());
@@ -132,6 +136,7 @@ namespace ObjectBrowser.Tests
                     Assert.Equal("Current page: 1 / 1 (5 results)", header());
                     cm.Redo();
                     Assert.Equal(5, shown.Count);
+                    Assert.Equal(new[] { true, false }, backForward.Select(b => b.Enabled));
                 }
             });
         }
