@@ -118,6 +118,11 @@ namespace ObjectBrowser
                 CommonUtils.LogWriter.WriteToLog("GetDatabaseKey:" + e.Message);
                 return false;
             }
+            finally
+            {
+                if (Drametro_Neue_Medien != null) Drametro_Neue_Medien.Close();
+                if (software != null) software.Close();
+            }
             return true;
         }
 
@@ -128,9 +133,9 @@ namespace ObjectBrowser
         /// </summary>
         private void ReadDrametroDatabases()
         {
+            RegistryKey Drametro_Version = null;
             try
             {
-                RegistryKey Drametro_Version = null;
                 if (GetDatabaseKey(ref Drametro_Version) == false)
                 {
                     return;
@@ -172,6 +177,10 @@ namespace ObjectBrowser
             }
             catch (Exception )
             {
+            }
+            finally
+            {
+                if (Drametro_Version != null) Drametro_Version.Close();
             }
         }
 
@@ -323,9 +332,9 @@ namespace ObjectBrowser
         /// </summary>
         public bool CheckingForNewDatabases()
         {
+            RegistryKey Drametro_Version = null;
             try
             {
-                RegistryKey Drametro_Version = null;
                 if (GetDatabaseKey(ref Drametro_Version) == false)
                 {
                     return false;
@@ -391,6 +400,10 @@ namespace ObjectBrowser
             catch (Exception )
             {
                 return false;
+            }
+            finally
+            {
+                if (Drametro_Version != null) Drametro_Version.Close();
             }
         }
 

@@ -129,8 +129,9 @@ namespace ObjectBrowser.AccutransDll
         #region public
         public void Dispose()
         {
-            // Frees the module before deleting the temp copy, since a loaded DLL file can't be
-            // deleted.
+            // Stops a running engine, then frees the module before deleting the temp copy, since
+            // a loaded DLL file can't be deleted.
+            StopEngine();
             FreeLibrary(_moduleHandle);
 
             try
@@ -285,7 +286,7 @@ namespace ObjectBrowser.AccutransDll
         public string ExportTo3ds(String filename, string[] extraFiles)
         {
             // The export folder is emptied first so files from an earlier export aren't shipped
-            // with this one.
+            // with this one; if it can't be, nothing is exported.
             if (Directory.Exists(Globals.EXPORT_3DS_DIRECTORY))
             {
                 try
@@ -294,7 +295,7 @@ namespace ObjectBrowser.AccutransDll
                 }
                 catch (Exception)
                 {
-
+                    return null;
                 }
             }
 
@@ -306,10 +307,17 @@ namespace ObjectBrowser.AccutransDll
             {
                 String current = extraFiles[i];
                 String successor = Path.Combine(Globals.EXPORT_3DS_DIRECTORY, Path.GetFileName(current));
-                File.Copy(
-                    current,
-                    successor, true);
-                toReturn = File.Exists(successor);
+                try
+                {
+                    File.Copy(
+                        current,
+                        successor, true);
+                    toReturn = File.Exists(successor);
+                }
+                catch (IOException)
+                {
+                    toReturn = false;
+                }
             }
 
             if (toReturn) 

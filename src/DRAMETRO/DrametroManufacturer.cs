@@ -489,13 +489,14 @@ namespace ObjectBrowser.DRAMETRO
         {
             lock (_lockObject)
             {
+                OleDbConnection conn = null;
                 try
                 {
                     ItemDataSheet dataSheet = new ItemDataSheet();
 
                     dataSheet.AddProperty(_mfProperty, _manufacturerName);
 
-                    OleDbConnection conn = new OleDbConnection();
+                    conn = new OleDbConnection();
                     conn.ConnectionString = String.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};User Id=admin;Password=;", GeoMdbPath);
                     conn.Open();
 
@@ -533,6 +534,10 @@ namespace ObjectBrowser.DRAMETRO
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    if (conn != null) conn.Dispose();
                 }
                 return null;
             }

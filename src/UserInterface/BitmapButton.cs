@@ -26,7 +26,7 @@ namespace ObjectBrowser.UserInterface
         {
             CreateStyle();
             if (File.Exists(imagePath)) { SetImage(imagePath); }
-            else { this.Image = new Bitmap(SystemIcons.Error.ToBitmap()); }
+            else { this.Image = SystemIcons.Error.ToBitmap(); }
             this.Size = this.Image.Size;
         }
 
@@ -37,8 +37,20 @@ namespace ObjectBrowser.UserInterface
         /// </summary>
         void IDisposable.Dispose()
         {
-            this.Image.Dispose();
+            if (this.Image != null)
+                this.Image.Dispose();
             base.Dispose(true);
+        }
+
+        /// <summary>
+        /// The parent container disposes the button through its Control reference, which skips the
+        /// explicit method above, so the image is released here too.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && this.Image != null)
+                this.Image.Dispose();
+            base.Dispose(disposing);
         }
 
         public BitmapButton(Stream datastream)
@@ -54,7 +66,7 @@ namespace ObjectBrowser.UserInterface
             }
             catch (Exception)
             {
-                this.Image = new Bitmap(SystemIcons.Error.ToBitmap());
+                this.Image = SystemIcons.Error.ToBitmap();
             }
             finally
             {
@@ -73,17 +85,21 @@ namespace ObjectBrowser.UserInterface
 
         public void SetImage(string imagePath)
         {
+            // The image shown before is released once the new one is set.
+            Image previous = this.Image;
             try
             {
                 this.Image = new Bitmap(imagePath);
             }
             catch (Exception)
             {
-                this.Image = new Bitmap(SystemIcons.Error.ToBitmap());
+                this.Image = SystemIcons.Error.ToBitmap();
             }
             finally
             {
                 this.Size = this.Image.Size;
+                if (previous != null)
+                    previous.Dispose();
             }
         }
 

@@ -424,19 +424,20 @@ namespace ObjectBrowser.UserInterface
 
         private void SaveFormState()
         {
+            RegistryKey mSoftKey = null, mGalvarixKey = null, mBrowserKey = null;
             try {
                 // Nothing is written unless SOFTWARE and the key beneath it already exist under
                 // the current user; only the ObjectBrowser subkey is created on demand. Any
                 // registry error is swallowed.
-                RegistryKey mSoftKey = Registry.CurrentUser.OpenSubKey( "SOFTWARE" );
+                mSoftKey = Registry.CurrentUser.OpenSubKey( "SOFTWARE" );
                 if( mSoftKey == null )
                     return;
 
-                RegistryKey mGalvarixKey = mSoftKey.OpenSubKey( "GalvaRix", true );
+                mGalvarixKey = mSoftKey.OpenSubKey( "GalvaRix", true );
                 if( mGalvarixKey == null )
                     return;
 
-                RegistryKey mBrowserKey = mGalvarixKey.CreateSubKey( "ObjectBrowser" );
+                mBrowserKey = mGalvarixKey.CreateSubKey( "ObjectBrowser" );
                 if( mBrowserKey == null )
                     return;
 
@@ -459,22 +460,29 @@ namespace ObjectBrowser.UserInterface
             }
             catch( Exception ) {
             }
+            finally {
+                // Also on an early return or an error, e.g. a missing vendor key.
+                if( mBrowserKey != null ) mBrowserKey.Close();
+                if( mGalvarixKey != null ) mGalvarixKey.Close();
+                if( mSoftKey != null ) mSoftKey.Close();
+            }
         }
 
         private void GetFormState()
         {
+            RegistryKey mSoftKey = null, mGalvarixKey = null, mBrowserKey = null;
             try {
                 // This uses the same key path as SaveFormState. If either parent key is missing,
                 // the current position is kept.
-                RegistryKey mSoftKey = Registry.CurrentUser.OpenSubKey( "SOFTWARE" );
+                mSoftKey = Registry.CurrentUser.OpenSubKey( "SOFTWARE" );
                 if( mSoftKey == null )
                     return;
 
-                RegistryKey mGalvarixKey = mSoftKey.OpenSubKey( "GalvaRix", true );
+                mGalvarixKey = mSoftKey.OpenSubKey( "GalvaRix", true );
                 if( mGalvarixKey == null )
                     return;
 
-                RegistryKey mBrowserKey = mGalvarixKey.CreateSubKey( "ObjectBrowser" );
+                mBrowserKey = mGalvarixKey.CreateSubKey( "ObjectBrowser" );
                 if( mBrowserKey == null )
                     return;
 
@@ -499,6 +507,12 @@ namespace ObjectBrowser.UserInterface
                 mBrowserKey.Dispose();
             }
             catch( Exception ) {
+            }
+            finally {
+                // Also on an early return or an error, e.g. a missing vendor key.
+                if( mBrowserKey != null ) mBrowserKey.Close();
+                if( mGalvarixKey != null ) mGalvarixKey.Close();
+                if( mSoftKey != null ) mSoftKey.Close();
             }
         }
 

@@ -102,9 +102,11 @@ namespace ObjectBrowser.UserInterface
                         break;
                 }
 
-                // The background is painted only for unselected rows.
+                // Unselected rows get their background, selected ones the highlight.
                 if( ( e.ItemState & ListViewItemStates.Selected ) == 0 )
                     e.DrawBackground();
+                else
+                    e.Graphics.FillRectangle( SystemBrushes.Highlight, e.Bounds );
                 e.DrawText( flags );
 
                 // The pencil marks the only cell that EditDoubleClick opens for editing, drawn

@@ -33,6 +33,17 @@ namespace ObjectBrowser.UserInterface
             _myToolTip.Dispose();
             Dispose(true);
         }
+
+        /// <summary>
+        /// The parent container disposes the label through its Control reference, which skips the
+        /// explicit method above, so the tooltip is released here too.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _myToolTip.Dispose();
+            base.Dispose(disposing);
+        }
         #endregion
 
         private void naviLabel_MouseMove(object sender, EventArgs e)
