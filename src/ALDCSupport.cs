@@ -92,20 +92,16 @@ namespace ObjectBrowser
         // Next prov. logo
         public string GetNextDataProviderLogo()
         {
-            IDataProvider p;
             // Out of range returns an empty string rather than throwing, which the caller uses as
             // the end of the list.
             if (_itemcounter >= Query.GetProviderCount() || _itemcounter < 0) return "";
-            p = Query._dataproviders[_itemcounter];
-            return p.GetLogoPath();
+            return Query._dataproviders[_itemcounter].GetLogoPath();
         }
         // Next prov. path
         public string GetNextDataProviderPath()
         {
-            IDataProvider p;
             if (_itemcounter >= Query.GetProviderCount() || _itemcounter < 0) return "";
-            p = Query._dataproviders[_itemcounter];
-            return p.GetPath();
+            return Query._dataproviders[_itemcounter].GetPath();
         }
         // public function for incrementing iteration counter over data-providers
         public void IncItemCounter()
@@ -152,16 +148,16 @@ namespace ObjectBrowser
             _currManufacturer = Query.FindProvider(manufacturer);
             if (_currManufacturer == null) return;
             if (_currManufacturer is DrametroManufacturer) {
-                DrametroManufacturer found = _currManufacturer as DrametroManufacturer;
+                DrametroManufacturer drametro = _currManufacturer as DrametroManufacturer;
                 // For this provider the id is numeric; a non-numeric id throws a FormatException
                 // from Convert.ToInt32.
-                found.ExtractCollection(System.Convert.ToInt32(id));
+                drametro.ExtractCollection(System.Convert.ToInt32(id));
             }
             else if (_currManufacturer is ExcelCatalog) {
-                ExcelCatalog found = _currManufacturer as ExcelCatalog;
+                ExcelCatalog excelCatalog = _currManufacturer as ExcelCatalog;
                 // For spreadsheet catalogs the id is the sheet name, as returned by
                 // ExcelSheet.GetID.
-                found.ExtractSheet(id);
+                excelCatalog.ExtractSheet(id);
             }
         }
         // Name of the n-th collection inside manufacturer
@@ -312,16 +308,16 @@ namespace ObjectBrowser
         {
             // Only the first provider type can be placed; any other provider returns without doing
             // anything.
-            IDataProvider manu = this.Query.FindProvider(manufacturer);
+            IDataProvider provider = this.Query.FindProvider(manufacturer);
             
-            if (manu == null)
+            if (provider == null)
                 return;
             try
             {
-                DrametroManufacturer m = manu as DrametroManufacturer;
-                if (m == null)
+                DrametroManufacturer drametro = provider as DrametroManufacturer;
+                if (drametro == null)
                     return;
-                ItemDataSheet itemDataSheet = m.CreateDataSheet(Convert.ToInt32(objectID));
+                ItemDataSheet itemDataSheet = drametro.CreateDataSheet(Convert.ToInt32(objectID));
                 if ((itemDataSheet == null) || (itemDataSheet.AccutransModelData == null))
                     return;
                 string[] extFiles = itemDataSheet.AccutransModelData.ExternalFiles;
@@ -344,17 +340,17 @@ namespace ObjectBrowser
                 }
                 // Indexes into the data sheet value array; the array must hold at least four
                 // entries or the call throws.
-                const int tab_prefix = 2;
-                const int tab_suffix = 0;
-                const int tab_положение = 1;
-                const int tab_размер = 3;
+                const int articleNumberIndex = 2;
+                const int brandIndex = 0;
+                const int collectionNameIndex = 1;
+                const int relativeHeightIndex = 3;
                 
 			    ArchlineXP.PositObject(
                     model3dsPath, itemDataSheet.Description,
-                    params_of_the_object[tab_prefix],
-                    params_of_the_object[tab_положение],
-                    params_of_the_object[tab_suffix],
-                    params_of_the_object[tab_размер].ToDouble());
+                    params_of_the_object[articleNumberIndex],
+                    params_of_the_object[collectionNameIndex],
+                    params_of_the_object[brandIndex],
+                    params_of_the_object[relativeHeightIndex].ToDouble());
                 ModelPreviewPanel.StopAccutransModule();
 			}		
 			catch (System.InvalidCastException)

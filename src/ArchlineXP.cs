@@ -57,8 +57,7 @@ namespace ObjectBrowser
                 // The export writes the address of the result string into p.
                 ff(ref p, nFilter);
 
-                string result = p.FromARCHline();
-                return result;
+                return p.FromARCHline();
             }
         }
 
@@ -87,8 +86,7 @@ namespace ObjectBrowser
                 // A zero pointer means the host produced no path, so an empty string is returned
                 // without any conversion.
                 if (lFilePath == IntPtr.Zero) { return ""; }
-                string result = lFilePath.FromARCHline();
-                return result;
+                return lFilePath.FromARCHline();
             }
         }
 
@@ -109,12 +107,12 @@ namespace ObjectBrowser
                 if (lFuncAddr == IntPtr.Zero) { return EngName; }
                 AdxTranslateStringFromEngToNatFn ff = (AdxTranslateStringFromEngToNatFn)Marshal.GetDelegateForFunctionPointer(lFuncAddr, typeof(AdxTranslateStringFromEngToNatFn));
 
-                IntPtr lFilePath = IntPtr.Zero;
+                IntPtr lResult = IntPtr.Zero;
                 byte[] aEngName = EngName.ToARCHline();
-                ff(aEngName, ref lFilePath, forInterface);
+                ff(aEngName, ref lResult, forInterface);
                 // If the converted result is empty, the caller gets the untranslated input back.
                 string originalName = EngName;
-                EngName = lFilePath.FromARCHline();
+                EngName = lResult.FromARCHline();
                 if (EngName.Length == 0) { return originalName; }
                 return EngName;
             }
@@ -137,12 +135,12 @@ namespace ObjectBrowser
                 if (lFuncAddr == IntPtr.Zero) { return NatName; }
                 AdxTranslateStringFromNatToEngFn ff = (AdxTranslateStringFromNatToEngFn)Marshal.GetDelegateForFunctionPointer(lFuncAddr, typeof(AdxTranslateStringFromNatToEngFn));
 
-                IntPtr lFilePath = IntPtr.Zero;
+                IntPtr lResult = IntPtr.Zero;
                 byte[] aNatName = NatName.ToARCHline();
-                ff(aNatName, ref lFilePath, forInterface);
+                ff(aNatName, ref lResult, forInterface);
                 string originalName = NatName;
                 // If the converted result is empty, the caller gets the original text back.
-                NatName = lFilePath.FromARCHline();
+                NatName = lResult.FromARCHline();
                 if (NatName.Length == 0) { return originalName; }
                 return NatName;
             }
@@ -164,12 +162,11 @@ namespace ObjectBrowser
                 if (lFuncAddr == IntPtr.Zero) { return ""; }
                 AdxGetDlgStringFn ff = (AdxGetDlgStringFn)Marshal.GetDelegateForFunctionPointer(lFuncAddr, typeof(AdxGetDlgStringFn));
 
-                IntPtr lFilePath = IntPtr.Zero;
+                IntPtr lResult = IntPtr.Zero;
                 // There is no fallback text: an ID without a localized string gives an empty
                 // result.
-                ff(stringID, ref lFilePath);
-                string result = lFilePath.FromARCHline();
-                return result;
+                ff(stringID, ref lResult);
+                return lResult.FromARCHline();
             }
         }
 
@@ -242,8 +239,7 @@ namespace ObjectBrowser
                 // A zero pointer means no 3DS file was produced, and callers receive an empty
                 // string.
                 if (lFilePath == IntPtr.Zero) { return ""; }
-                string result = lFilePath.FromARCHline();
-                return result;
+                return lFilePath.FromARCHline();
             }
         }
 
@@ -268,8 +264,7 @@ namespace ObjectBrowser
                 byte[] aSkpPath = skpPath.ToARCHline();
                 ff(aSkpPath, ref lFilePath);
                 if (lFilePath == IntPtr.Zero) { return ""; }
-                string result = lFilePath.FromARCHline();
-                return result;
+                return lFilePath.FromARCHline();
             }
         }
 

@@ -216,22 +216,22 @@ namespace ObjectBrowser
                             String[] companies = Directory.GetDirectories(location);
                             for (int i = 0; i < companies.Length; i++)
                             {
-                                String[] repairitems = Directory.GetFiles(companies[i], "*.xls");
+                                String[] xlsFiles = Directory.GetFiles(companies[i], "*.xls");
                                 // Only a folder with exactly one spreadsheet becomes a catalog;
                                 // none or several skip the folder. A three-letter extension
                                 // pattern such as "*.xls" also matches ".xlsx" in a directory
                                 // search.
-                                if (repairitems.Length == 1)
+                                if (xlsFiles.Length == 1)
                                 {
                                     //Get the name of the manufacturer
-                                    String[] tempspllitted = companies[i].Split(new char[] { '\\' });
-                                    String manufacturer = tempspllitted[tempspllitted.Length - 1].ToLower();
+                                    String[] pathParts = companies[i].Split(new char[] { '\\' });
+                                    String manufacturer = pathParts[pathParts.Length - 1].ToLower();
                                     // Must run before the catalog is created, because the catalog
                                     // receives _excelDatabaseData. If config.xml is missing or
                                     // unreadable, that field holds the defaults, not the prior
                                     // folder's settings.
                                     ProcessConfigFile(companies[i] + "\\config.xml");
-                                    _dataproviders.Add(new ExcelCatalog(repairitems[0], _excelDatabaseData));
+                                    _dataproviders.Add(new ExcelCatalog(xlsFiles[0], _excelDatabaseData));
                                 }
                             }
                         }

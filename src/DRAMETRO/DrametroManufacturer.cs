@@ -157,10 +157,10 @@ namespace ObjectBrowser.DRAMETRO
 
                     // Receives the model count of the collection, which is passed on to the
                     // collection item.
-                    int dummy = 0;
-                    if (!IsEmptyCollection(id, ref dummy))
+                    int modelCount = 0;
+                    if (!IsEmptyCollection(id, ref modelCount))
                     {
-                        AddToWorklist(new DrametroCollection(this, id, dummy, name));
+                        AddToWorklist(new DrametroCollection(this, id, modelCount, name));
                     }
                     CollectionIndex++;
                 }
@@ -322,8 +322,8 @@ namespace ObjectBrowser.DRAMETRO
                         {
                             // count(*) is returned as a 32-bit integer by Jet, so GetInt32 matches
                             // it.
-                            int count = (int)reader.GetInt32(0);
-                            int type = (int)reader.GetInt32(1);
+                            int count = reader.GetInt32(0);
+                            int type = reader.GetInt32(1);
                             writer.WriteLine(type.ToString());
                             writer.WriteLine(count.ToString());
                             _relevantCollections.Add(type, count);
@@ -349,13 +349,13 @@ namespace ObjectBrowser.DRAMETRO
                 {
                     StreamReader reader = new StreamReader(InfoFilePath);
 
-                    string buf;
-                    while ((buf = reader.ReadLine()) != null)
+                    string idLine;
+                    while ((idLine = reader.ReadLine()) != null)
                     {
                         // The second line of each pair holds the count; a duplicate id throws from
                         // Add and the catch stops reading.
-                        string path = reader.ReadLine();
-                        _relevantCollections.Add(Convert.ToInt32(buf), Convert.ToInt32(path));
+                        string countLine = reader.ReadLine();
+                        _relevantCollections.Add(Convert.ToInt32(idLine), Convert.ToInt32(countLine));
                     }
                     reader.Close();
                 }
@@ -374,15 +374,15 @@ namespace ObjectBrowser.DRAMETRO
             string safePattern = pattern.Replace("'", "''");
             // Needs an open connection; callers open it before calling.
             DataTable table = _connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, tablename, null });
-            string[] codes = new string[table.Rows.Count];
+            string[] conditions = new string[table.Rows.Count];
             for (int i = 0; i < table.Rows.Count; ++i)
             {
                 string column_name = table.Rows[i]["COLUMN_NAME"].ToString();
-                codes[i] = "[" + tablename + '.' + column_name + "] LIKE '%" + safePattern + "%'";
+                conditions[i] = "[" + tablename + '.' + column_name + "] LIKE '%" + safePattern + "%'";
             }
             // Aggregate without a seed throws if the schema query returns no columns for the
             // table.
-            string res = "(" + codes.Aggregate((full, appended) => full + " OR " + appended);
+            string res = "(" + conditions.Aggregate((full, appended) => full + " OR " + appended);
 
             if (searchCollName)
             {
@@ -592,26 +592,26 @@ namespace ObjectBrowser.DRAMETRO
             }
 
             DrametroModelBuilder builder = new DrametroModelBuilder(conn);
-            string szMdbPreName = Path.Combine(_drametro_directory, _db_name);
-            builder.TexturePath = Path.Combine(szMdbPreName, _texture_directory_name);
+            string catalogDirectory = Path.Combine(_drametro_directory, _db_name);
+            builder.TexturePath = Path.Combine(catalogDirectory, _texture_directory_name);
 
-            string name = builder.BuildModel(object_id);
+            string vrml = builder.BuildModel(object_id);
 
             // A failed build is cached as empty text, so later calls find the entry and reuse the
             // empty model instead of rebuilding.
-            if (name == null)
+            if (vrml == null)
             {
-                name = "";
+                vrml = "";
             }
             try
             {
-                Zip.AddFile(cachePath, name, System.IO.Packaging.CompressionOption.Maximum);
+                Zip.AddFile(cachePath, vrml, System.IO.Packaging.CompressionOption.Maximum);
             }
             catch (Exception)
             {
             }
 
-            model_data = new BufferedModelData(name, InType._VRML);
+            model_data = new BufferedModelData(vrml, InType._VRML);
             builder.BindDependentFilesToModel(model_data);
             return model_data;
         }

@@ -54,8 +54,7 @@ namespace ObjectBrowser.DRAMETRO
 
         protected override ItemDataSheet CreateDataSheet()
         {
-            var result = DataProvider.CreateDataSheet(this._object_id);
-            return result;
+            return DataProvider.CreateDataSheet(this._object_id);
         }
 
         public override string GetModelNameForArchline()

@@ -57,7 +57,7 @@ namespace ObjectBrowser.DRAMETRO
                     // 8-character name is used instead.
                     if (geometryName == "")
                     {
-                        geometryName = GenerateRandomMaterialName();
+                        geometryName = GenerateRandomDefName();
                     }
                     // This assignment both records the match and stops the loop after the first
                     // matching row.
@@ -92,7 +92,7 @@ namespace ObjectBrowser.DRAMETRO
             }
 
 
-            using (OleDbDataReader odr = GetReaderWhere("Material", "MaterialID", (int)mid))
+            using (OleDbDataReader odr = GetReaderWhere("Material", "MaterialID", mid))
             {
                 bool found = false;
                 BuildingMaterial mat = null;
@@ -105,14 +105,14 @@ namespace ObjectBrowser.DRAMETRO
                         //von der Material-Zeile in die Materialdefinitions-Zeile
 
                         int did = odr.GetInt32(odr.GetOrdinal("MaterialDefID"));
-                        using (OleDbDataReader odr2 = GetReaderWhere("Materialdefinition", "MaterialDefID", (int)did))
+                        using (OleDbDataReader materialDefReader = GetReaderWhere("Materialdefinition", "MaterialDefID", did))
                         {
-                            bool found2 = false;
-                            while (!found2 && odr2.Read())
+                            bool materialDefFound = false;
+                            while (!materialDefFound && materialDefReader.Read())
                             {
-                                if (found2 = (did == odr2.GetInt32(odr2.GetOrdinal("MaterialDefID"))))
+                                if (materialDefFound = (did == materialDefReader.GetInt32(materialDefReader.GetOrdinal("MaterialDefID"))))
                                 {
-                                    attrs.FillByReader(odr2);
+                                    attrs.FillByReader(materialDefReader);
                                 }
                             }
                         }
@@ -127,7 +127,7 @@ namespace ObjectBrowser.DRAMETRO
 
                         if (defineName == "")
                         {
-                            defineName = GenerateRandomMaterialName();
+                            defineName = GenerateRandomDefName();
                         }
 
                         // An empty texture column means the material has no texture, so _texture
@@ -163,15 +163,14 @@ namespace ObjectBrowser.DRAMETRO
         /// possible. The static Random is shared so that calls in quick succession do not repeat
         /// the same sequence.
         /// </summary>
-        private static string GenerateRandomMaterialName()
+        private static string GenerateRandomDefName()
         {
             string valid_chars = "abcdefghijkmnopqrstuvwxyz0123456789";
             char[] randname = new char[8]; //ganz einfache Sicherheitsvorkehrung gegen doppelte Materialnamen
-            Random r = _random;
             for (int i = 0; i < 8; i++)
             {
                 // A VRML name must not begin with a digit, so the first character is a letter.
-                randname[i] = valid_chars[r.Next(0, i == 0 ? valid_chars.IndexOf('0') : valid_chars.Length)];
+                randname[i] = valid_chars[_random.Next(0, i == 0 ? valid_chars.IndexOf('0') : valid_chars.Length)];
             }
             return new string(randname);
         }
@@ -195,19 +194,19 @@ namespace ObjectBrowser.DRAMETRO
             //Verwende gecachte Version wenn vorhanden
             if (_groups.ContainsKey(gid))
             {
-                return (BuildingGroup)_groups[gid];
+                return _groups[gid];
             }
 
             BuildingGroup ret = new BuildingGroup(gid);
-            using (OleDbDataReader gr =
+            using (OleDbDataReader subgroupReader =
                 GetReaderWhere("BaugruppeHatBaugruppe", "BaugruppeIDParent", gid))
             {
 
                 //Untergruppen aqiurieren
-                while (gr.Read())
+                while (subgroupReader.Read())
                 {
-                    object[] vals = new object[gr.FieldCount];
-                    gr.GetValues(vals);
+                    object[] vals = new object[subgroupReader.FieldCount];
+                    subgroupReader.GetValues(vals);
 
                     // Column 2 holds the child group ID and the transformation starts at column 3,
                     // so it takes columns 3 to 11. This recursion has no cycle guard: a group is
@@ -220,13 +219,13 @@ namespace ObjectBrowser.DRAMETRO
             }
 
             //Geometrien und Material aqiurieren
-            using (OleDbDataReader gr2 =
+            using (OleDbDataReader geometryReader =
                 GetReaderWhere("BaugruppeHatGeometrie", "BaugruppeID", gid))
             {
-                while (gr2.Read())
+                while (geometryReader.Read())
                 {
-                    object[] vals = new object[gr2.FieldCount];
-                    gr2.GetValues(vals);
+                    object[] vals = new object[geometryReader.FieldCount];
+                    geometryReader.GetValues(vals);
 
                     BuildingGeometry geom = GetGeometry(int.Parse(vals[2].ToString()));
                     // In this table the transformation starts at column 5, after the geometry ID
@@ -247,17 +246,17 @@ namespace ObjectBrowser.DRAMETRO
 
         /// <summary>
         /// Erstellt einen OleDbDataReader an einen OleDbCommand welcher in den Feldern tablename
-        /// unter der Bedingung var = value abfragt
+        /// unter der Bedingung columnName = value abfragt
         /// </summary>
         /// <param name="tablename"></param>
-        /// <param name="var"></param>
+        /// <param name="columnName"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        private OleDbDataReader GetReaderWhere(string tablename, string var, object value)
+        private OleDbDataReader GetReaderWhere(string tablename, string columnName, object value)
         {
             // Only the value is passed as a parameter. The table and column names are put straight
             // into the SQL text, so they must come from fixed strings in this class.
-            OleDbCommand oc = new OleDbCommand(String.Format("SELECT * FROM {0} WHERE {1}=?;", tablename, var), _connection);
+            OleDbCommand oc = new OleDbCommand(String.Format("SELECT * FROM {0} WHERE {1}=?;", tablename, columnName), _connection);
             oc.Parameters.AddWithValue("@value", value);
             OleDbDataReader odr = oc.ExecuteReader();
             // The command is disposed while the reader stays open. The caller owns the returned
@@ -329,9 +328,9 @@ namespace ObjectBrowser.DRAMETRO
                 {
                     object[] values = new object[odr.FieldCount];
                     odr.GetValues(values);
-                    float[] translation = Conversions.ToFloatArray(values, 4, 3);
+                    float[] rotation = Conversions.ToFloatArray(values, 4, 3);
                     float[] scaling = Conversions.ToFloatArray(values, 7, 3);
-                    string[] translationformat = 
+                    string[] rotationAxisFormat = 
                         { 
                             "0", " ",
                             "0", " ",
@@ -357,8 +356,7 @@ namespace ObjectBrowser.DRAMETRO
                         string joined = string.Join("", scalingformat);
                         joined = joined.Replace(",", ".");
 
-                        string scale = "\nTransform { scale " + joined + " children [";
-                        strObjektDimensions += scale;
+                        strObjektDimensions += "\nTransform { scale " + joined + " children [";
 
                         // extTrans counts every Transform opened here. The loop at the end writes
                         // one "]}" per opened Transform, so each increment must match exactly one
@@ -368,22 +366,20 @@ namespace ObjectBrowser.DRAMETRO
 
                     {
                         
-                        // Each translation component that is not zero becomes a Transform whose
+                        // Each rotation component that is not zero becomes a Transform whose
                         // rotation is about that single axis, with the component as the angle. For
                         // example, values {0, 1.5, 0} give "rotation 0 1 0 1.5".
-                        for (int i = 0; i < translation.Length; i++)
+                        for (int i = 0; i < rotation.Length; i++)
                         {
-                            if (translation[i] != 0)
+                            if (rotation[i] != 0)
                             {
-                                float f = translation[i];
-                                translationformat[(i * 2)] = "1";
-                                string joined = string.Join("", translationformat);
-                                string strFloat = f.ToString().Replace(",", ".");
-                                string translate = "\nTransform { rotation " + joined + " " + strFloat + " children [";
-                                strObjektDimensions += translate;
+                                rotationAxisFormat[(i * 2)] = "1";
+                                string joined = string.Join("", rotationAxisFormat);
+                                string strFloat = rotation[i].ToString().Replace(",", ".");
+                                strObjektDimensions += "\nTransform { rotation " + joined + " " + strFloat + " children [";
                                 // Resets the axis template so the next nonzero component switches
                                 // on only its own axis.
-                                translationformat = new string[] { "0", " ", "0", " ", "0" };
+                                rotationAxisFormat = new string[] { "0", " ", "0", " ", "0" };
                                 ++extTrans;
                             }
                         }
@@ -426,11 +422,11 @@ namespace ObjectBrowser.DRAMETRO
         {
             private Transformation _transform;
 
-            private TComponent _group;
+            private TComponent _component;
 
-            public Transformed(TComponent bg, Transformation tr)
+            public Transformed(TComponent component, Transformation tr)
             {
-                _group = bg;
+                _component = component;
                 _transform = tr;
             }
 
@@ -442,9 +438,9 @@ namespace ObjectBrowser.DRAMETRO
                 return base.GetHashCode();
             }
 
-            public TComponent GetComponent() { return _group; }
+            public TComponent GetComponent() { return _component; }
 
-            public string GetComponentVrmlFormat(HashSet<BuildingGeometry> usedGeometries) { return _group.GetVrmlFormat(usedGeometries) + "\n"; }
+            public string GetComponentVrmlFormat(HashSet<BuildingGeometry> usedGeometries) { return _component.GetVrmlFormat(usedGeometries) + "\n"; }
 
             public string TransfVrmlFormat
             {
@@ -609,20 +605,20 @@ namespace ObjectBrowser.DRAMETRO
         {
             private int _id;
 
-            private MaterialAttributes _ma; //Ambient Intensity, Dif color, ...
+            private MaterialAttributes _attributes; //Ambient Intensity, Dif color, ...
 
             private bool[] _repeat = new bool[2];//repeatS, repeatT
             private string _texture = "";//Texturen muessen im gleichen Ordner sein wie die wrl-Datei
 
             private string _defineName = "";
 
-            public BuildingMaterial(int id, string texture, bool repeatS, bool repeatT, MaterialAttributes ma, string defineName)
+            public BuildingMaterial(int id, string texture, bool repeatS, bool repeatT, MaterialAttributes attributes, string defineName)
             {
                 _id = id;
                 _texture = texture;
                 _repeat[0] = repeatS;
                 _repeat[1] = repeatT;
-                _ma = ma;
+                _attributes = attributes;
                 _defineName = defineName;
             }
 
@@ -635,7 +631,7 @@ namespace ObjectBrowser.DRAMETRO
 
             public string GetVrmlFormat()
             {
-                string ret = "material Material {\n " + _ma.ToString() + " }\n";
+                string ret = "material Material {\n " + _attributes.ToString() + " }\n";
 
                 if (_texture != null)
                 {
@@ -645,9 +641,7 @@ namespace ObjectBrowser.DRAMETRO
 
                     string repeat = String.Format("\nrepeatS {0}\nrepeatT {1}\n", (_repeat[0] ? "TRUE" : "FALSE"), (_repeat[1] ? "TRUE" : "FALSE"));
 
-                    string texture = "texture ImageTexture {" + url + repeat + "}\n";
-
-                    ret += texture;
+                    ret += "texture ImageTexture {" + url + repeat + "}\n";
                 }
 
                 return ret;
@@ -717,7 +711,7 @@ namespace ObjectBrowser.DRAMETRO
 
             public override string ToString()
             {
-                string t = "";
+                string fields = "";
 
                 // Values equal to the VRML defaults (diffuse 0.8, shininess and ambient 0.2, all
                 // others 0) are left out. Since float.Epsilon is tiny, only an exact match counts
@@ -750,32 +744,32 @@ namespace ObjectBrowser.DRAMETRO
 
                 if (addDiffuseRGB)
                 {
-                    t = t + "diffuseColor " + diffuseR + " " + diffuseG + " " + diffuseB + "\n";
+                    fields = fields + "diffuseColor " + diffuseR + " " + diffuseG + " " + diffuseB + "\n";
                 }
                 if (addEmissiveRGB)
                 {
-                    t = t + "emissiveColor " + emissiveR + " " + emissiveG + " " + emissiveB + "\n";
+                    fields = fields + "emissiveColor " + emissiveR + " " + emissiveG + " " + emissiveB + "\n";
                 }
                 if (addSpecularRGB)
                 {
-                    t = t + "specularColor " + specularR + " " + specularG + " " + specularB + "\n";
+                    fields = fields + "specularColor " + specularR + " " + specularG + " " + specularB + "\n";
                 }
                 if (addTransparency)
                 {
-                    t = t + "transparency " + transp + "\n";
+                    fields = fields + "transparency " + transp + "\n";
                 }
                 if (addShininess)
                 {
-                    t = t + "shininess " + shininess + "\n";
+                    fields = fields + "shininess " + shininess + "\n";
                 }
                 if (addAmbientIntensity)
                 {
-                    t = t + "ambientIntensity " + ambientIntensity + "\n";
+                    fields = fields + "ambientIntensity " + ambientIntensity + "\n";
                 }
                 // Culture-formatted decimals such as 0,5 are turned into 0.5 for VRML.
-                t = t.Replace(",", ".");
+                fields = fields.Replace(",", ".");
 
-                return t;
+                return fields;
             }
         }
     }
