@@ -16,32 +16,32 @@ namespace CommonUtils
             /// </summary>
             public static double ToDouble(this string s)
             {
-                double height = 0;
+                double result = 0;
                 try
                 {
-                    height = Convert.ToDouble(s);
+                    result = Convert.ToDouble(s);
                 }
                 catch (System.FormatException)
                 {
-                    string data = "";
+                    string numericPrefix = "";
                     for (int i = 0; i < s.Length; i++)
                     {
                         if (char.IsLetter(s, i))
                         {
                             break;
                         }
-                        data += s[i];
+                        numericPrefix += s[i];
                     }
                     try
                     {
-                        height = Convert.ToDouble(data);
+                        result = Convert.ToDouble(numericPrefix);
                     }
                     catch (Exception)
                     {
-                        height = 0;
+                        result = 0;
                     }
                 }
-                return height;
+                return result;
             }
 
             /// <summary>
@@ -55,13 +55,13 @@ namespace CommonUtils
                 // This is the total data array
                 byte[] readbuffer = new byte[4096];
                 // This is a temporary made storage that can take up to 4096 bytes. The data read, will be fetched here first
-                int totalBytesRead = 0;
+                int bytesRead = 0;
 
-                while ((totalBytesRead = stream.Read(readbuffer, 0, readbuffer.Length)) > 0)
+                while ((bytesRead = stream.Read(readbuffer, 0, readbuffer.Length)) > 0)
                 {
-                    bufferoldplusnew = new byte[buffer.Length + totalBytesRead];
+                    bufferoldplusnew = new byte[buffer.Length + bytesRead];
                     buffer.CopyTo(bufferoldplusnew, 0);
-                    Array.Copy(readbuffer, 0, bufferoldplusnew, buffer.Length, totalBytesRead);
+                    Array.Copy(readbuffer, 0, bufferoldplusnew, buffer.Length, bytesRead);
                     buffer = bufferoldplusnew;
                 }
                 return buffer;
@@ -85,12 +85,12 @@ namespace CommonUtils
             /// </summary>
             public static float[] ToFloatArray(object[] input, int first, int length)
             {
-                float[] f = new float[length];
+                float[] result = new float[length];
                 for (int i = 0; i < length; i++)
                 {
-                    f[i] = float.Parse(input[i + first].ToString());
+                    result[i] = float.Parse(input[i + first].ToString());
                 }
-                return f;
+                return result;
             }
         }
 
@@ -108,22 +108,21 @@ namespace CommonUtils
                     {
                         // check for number of entries
                         StreamReader sr = new StreamReader(logFilePath);
-                        int counter = 0;
+                        int lineCount = 0;
                         while (!sr.EndOfStream)
                         {
                             sr.ReadLine();
-                            counter++;
+                            lineCount++;
                         }
                         sr.Close();
 
                         // if logfile gets too big
-                        if (counter > 100)
+                        if (lineCount > 100)
                         {
                             // backup
-                            String backupFileName = logFilePath;
                             // Inserts "_old" four characters before the end, so "ob.log" becomes
                             // "ob_old.log"; this fits a three-letter extension.
-                            backupFileName = backupFileName.Insert(logFilePath.Length - "_old".Length, "_old");
+                            String backupFileName = logFilePath.Insert(logFilePath.Length - "_old".Length, "_old");
                             File.Copy(logFilePath, backupFileName, true);
 
                             // delete File

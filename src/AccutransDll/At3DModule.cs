@@ -114,7 +114,7 @@ namespace ObjectBrowser.AccutransDll
         public static extern IntPtr GetProcAddress(IntPtr hModule, string lpProcName);
 
         [DllImport("kernel32")]
-        public static extern IntPtr LoadLibrary(string librayName);
+        public static extern IntPtr LoadLibrary(string libraryName);
 
         [DllImport("kernel32.dll")]
         private static extern bool FreeLibrary(IntPtr lib);
@@ -208,8 +208,8 @@ namespace ObjectBrowser.AccutransDll
                         {
                             if (fields[j].FieldType == nestedTypes[i])
                             {
-                                var myPProcAddress = GetProcAddress(_moduleHandle, fields[j].Name);
-                                fields[j].SetValue(this, Marshal.GetDelegateForFunctionPointer(myPProcAddress, nestedTypes[i]));
+                                var procAddress = GetProcAddress(_moduleHandle, fields[j].Name);
+                                fields[j].SetValue(this, Marshal.GetDelegateForFunctionPointer(procAddress, nestedTypes[i]));
                             }
                         }
                     }
@@ -255,11 +255,9 @@ namespace ObjectBrowser.AccutransDll
         {
             AlignEnvironmentBeforeRead();
 
-            bool result = false;
-
             // The native call signals success with 1; any other value counts as failure and skips
             // camera alignment.
-            result = At3d_BufferRead((int)type, 1, data, data.Length) == 1;
+            bool result = At3d_BufferRead((int)type, 1, data, data.Length) == 1;
 
             if (result)
             {
@@ -300,27 +298,27 @@ namespace ObjectBrowser.AccutransDll
             }
 
             String exportFile = Path.Combine(Globals.EXPORT_3DS_DIRECTORY, filename + ".3ds");
-            bool toReturn = WriteToFile(OutType._3DSTUDIO_BINARY, exportFile);
+            bool success = WriteToFile(OutType._3DSTUDIO_BINARY, exportFile);
 
             // if any textures are written then we do need to overwrite the producing 3ds files
-            for (int i = 0; toReturn && i < extraFiles.Length; i++)
+            for (int i = 0; success && i < extraFiles.Length; i++)
             {
-                String current = extraFiles[i];
-                String successor = Path.Combine(Globals.EXPORT_3DS_DIRECTORY, Path.GetFileName(current));
+                String sourcePath = extraFiles[i];
+                String targetPath = Path.Combine(Globals.EXPORT_3DS_DIRECTORY, Path.GetFileName(sourcePath));
                 try
                 {
                     File.Copy(
-                        current,
-                        successor, true);
-                    toReturn = File.Exists(successor);
+                        sourcePath,
+                        targetPath, true);
+                    success = File.Exists(targetPath);
                 }
                 catch (IOException)
                 {
-                    toReturn = false;
+                    success = false;
                 }
             }
 
-            if (toReturn) 
+            if (success) 
                 return exportFile;
 
 

@@ -27,8 +27,7 @@ namespace ObjectBrowser.AccutransDll
         /// <param name="atm">Instance of At3dModule to read data into. </param>
         /// <returns>true if successful read, otherwise false.</returns>
         internal override bool ReadTo( At3dModule atm ) {
-            bool res = atm.ReadFromFile( _type, _filePath );
-            return res;
+            return atm.ReadFromFile( _type, _filePath );
         }
 
         /// <summary>

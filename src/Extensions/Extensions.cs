@@ -77,15 +77,15 @@ namespace Extensions
         public static void LoadBitmap(this System.Drawing.Bitmap bmp, string previewFile)
         {
             // Draws the file scaled into bmp's existing size; bmp keeps its dimensions. The file
-            // stays locked until b is disposed.
-            System.Drawing.Bitmap b = new System.Drawing.Bitmap(previewFile);
+            // stays locked until source is disposed.
+            System.Drawing.Bitmap source = new System.Drawing.Bitmap(previewFile);
             // Size Adjust
-            System.Drawing.Bitmap b1 = ResizeImage(b, bmp.Width, bmp.Height);
-            // b1 has bmp's size by construction, so CopyImage does not skip it.
-            CopyImage(bmp, b1);
+            System.Drawing.Bitmap resized = ResizeImage(source, bmp.Width, bmp.Height);
+            // resized has bmp's size by construction, so CopyImage does not skip it.
+            CopyImage(bmp, resized);
             // Dispose used bitmaps
-            b.Dispose();
-            b1.Dispose();
+            source.Dispose();
+            resized.Dispose();
         }
 
         public static System.Drawing.Bitmap ResizeImage(this System.Drawing.Bitmap image, int width, int height)
