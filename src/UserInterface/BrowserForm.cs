@@ -36,7 +36,7 @@ namespace ObjectBrowser.UserInterface
         // recent model list related
         private RecentModelHandler _recentModelHandler;
         // model preview related
-        private ModelPreviewPanel _mpp;
+        private ModelPreviewPanel _modelPreviewPanel;
         // home button
         private BitmapButton _homeBtn;
         // command pattern-related
@@ -140,7 +140,7 @@ namespace ObjectBrowser.UserInterface
             this.Name = "BrowserForm";
             this.Text = "Furniture from Manufacturers";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.BrowserForm_FormClosing);
-            this.Load += new System.EventHandler(this.BrowserFor_Load);
+            this.Load += new System.EventHandler(this.BrowserForm_Load);
             this.Resize += new System.EventHandler(this.BrowserForm_Resize);
             this.panelTop.ResumeLayout(false);
             this.panelTop.PerformLayout();
@@ -200,10 +200,8 @@ namespace ObjectBrowser.UserInterface
             _commandManager.BrowserForm = this;
             // setting titles of the form in the first place
             this.Text = ArchlineXP.TranslateStringFromEngToNat( this.Text, 1 );
-            Assembly asm = Assembly.GetExecutingAssembly();
             {
-                var f = FileVersionInfo.GetVersionInfo( asm.Location );
-                lblVersion.Text = f.FileVersion;
+                lblVersion.Text = FileVersionInfo.GetVersionInfo( Assembly.GetExecutingAssembly().Location ).FileVersion;
                 infoLinkLbl.Text = ArchlineXP.GetDlgString(5086);
                 // The designer link covers only the original text. It is replaced by one that
                 // spans the whole translated text and carries the help target as LinkData, which
@@ -220,7 +218,7 @@ namespace ObjectBrowser.UserInterface
         /// <summary>
         /// When the form is loaded, initialize the views.
         /// </summary>
-        private void BrowserFor_Load(Object sender, EventArgs e)
+        private void BrowserForm_Load(Object sender, EventArgs e)
         {
             // Check if AccutransModule is running and if there are new providers installed,
             // reload them from files. This should be done before processor tasks start.
@@ -250,38 +248,38 @@ namespace ObjectBrowser.UserInterface
         /// </summary>
         public void ShowWithPagerNavigation()
         {
-            _mpp = null; // hide model preview panel if there is any
+            _modelPreviewPanel = null; // hide model preview panel if there is any
             _layoutmgr.DisposeManagedBrowsers();
             // Search results use a single pager view of 12 items per page with an empty header.
-            ctrlObjectBrowser ob = new ctrlObjectBrowser( 12, this, "" );
-            ob.NavigationMode = ObjectBrowserNavigationMode.Pager;
+            ctrlObjectBrowser resultsBrowser = new ctrlObjectBrowser( 12, this, "" );
+            resultsBrowser.NavigationMode = ObjectBrowserNavigationMode.Pager;
             List<IItem> list = _query.Items;
             // fill progressive category view with items of database
             if( list.Count > 0 ) {
                 // FinishAdding is called only when something was added. An empty result still gets
                 // its navigation labels and header refreshed below.
                 foreach( IItem item in list )
-                    ob.Add( item );
-                ob.FinishAdding();
+                    resultsBrowser.Add( item );
+                resultsBrowser.FinishAdding();
             }
             // recalculate navigation labels for all browser views
             // and update header
-            ob.RefreshNavigationLabels();
-            ob.RefreshHeader();
+            resultsBrowser.RefreshNavigationLabels();
+            resultsBrowser.RefreshHeader();
 
             // The view is registered before the recalculation so that it is included in it.
-            _layoutmgr.ManageBrowser( ob );
+            _layoutmgr.ManageBrowser( resultsBrowser );
 
             // recalc layout for all browser views on the form
             _layoutmgr.RecalcLayoutForViews();
         }
 
         // procedural type of the search routine, used with the command below
-        private delegate void voidF_string_SearchType( string s, SearchType t );
+        private delegate void SearchRoutine( string pattern, SearchType type );
         void ISearchBarSearcher.SearchAmongItems( string pattern, SearchType type ) {
                 // Searches are wrapped as commands on the manager shared with the history button
                 // rather than called directly.
-                _commandManager.ExecuteMainCommand( new MainCommand_Function( new voidF_string_SearchType( Search ), new object[] { pattern, type } ) );
+                _commandManager.ExecuteMainCommand( new MainCommand_Function( new SearchRoutine( Search ), new object[] { pattern, type } ) );
         }
 
         // direct implementation. used with command.
@@ -329,25 +327,25 @@ namespace ObjectBrowser.UserInterface
             _query.ResetProviders();
             _query.ExecuteQuery( "", false ); // get all providers of models
 
-            List<IItem> managers = _query.Items;
+            List<IItem> manufacturers = _query.Items;
             // The header carries the provider count, e.g. five providers give the translated
             // "Number of Brands:" followed by " 5". Brands show eight per page; recent models show
             // six.
-            ctrlObjectBrowser ob1 = new ctrlObjectBrowser( _manufactureritemsPerPage, this, _foundBrandsStr + " " + managers.Count );
-            ob1.NavigationMode = ObjectBrowserNavigationMode.SimpleArrows;
-            foreach( IItem m in managers )
-                ob1.Add( m );
-            ob1.FinishAdding();
+            ctrlObjectBrowser brandsBrowser = new ctrlObjectBrowser( _manufactureritemsPerPage, this, _foundBrandsStr + " " + manufacturers.Count );
+            brandsBrowser.NavigationMode = ObjectBrowserNavigationMode.SimpleArrows;
+            foreach( IItem manufacturer in manufacturers )
+                brandsBrowser.Add( manufacturer );
+            brandsBrowser.FinishAdding();
 
-            ctrlObjectBrowser ob2 = new ctrlObjectBrowser( _recentitemsPerPage, this, _recentModelsStr );
-            ob2.NavigationMode = ObjectBrowserNavigationMode.SimpleArrows;
+            ctrlObjectBrowser recentModelsBrowser = new ctrlObjectBrowser( _recentitemsPerPage, this, _recentModelsStr );
+            recentModelsBrowser.NavigationMode = ObjectBrowserNavigationMode.SimpleArrows;
             // Image list sizes are set before the recent models are loaded into the view.
-            ob2.SetImageListSizes( new System.Drawing.Size( 210, 100 ), new System.Drawing.Size( 100, 100 ) );
-            _recentModelHandler.LoadRecentModels( ob2 );
-            ob2.FinishAdding();
+            recentModelsBrowser.SetImageListSizes( new System.Drawing.Size( 210, 100 ), new System.Drawing.Size( 100, 100 ) );
+            _recentModelHandler.LoadRecentModels( recentModelsBrowser );
+            recentModelsBrowser.FinishAdding();
             
-            _layoutmgr.ManageBrowser( ob1 );
-            _layoutmgr.ManageBrowser( ob2 );
+            _layoutmgr.ManageBrowser( brandsBrowser );
+            _layoutmgr.ManageBrowser( recentModelsBrowser );
 
             // recalc layout for all browser views on the form
             _layoutmgr.RecalcLayoutForViews();
@@ -385,15 +383,15 @@ namespace ObjectBrowser.UserInterface
         /// <summary>
         /// Views a single model by substituting current content with reusable preview instance.
         /// </summary>
-        /// <param name="m">Model to be shown.</param>
-        public void ViewModel( IModel m )
+        /// <param name="model">Model to be shown.</param>
+        public void ViewModel( IModel model )
         {
             // Layout is suspended so that disposing the browsers and adding the preview cause a
             // single layout pass.
             panelBrowse.SuspendLayout();
             _layoutmgr.DisposeManagedBrowsers();
-            _mpp = new ModelPreviewPanel( this, m );
-            panelBrowse.Controls.Add( _mpp );
+            _modelPreviewPanel = new ModelPreviewPanel( this, model );
+            panelBrowse.Controls.Add( _modelPreviewPanel );
             panelBrowse.ResumeLayout();
         }
 

@@ -11,11 +11,11 @@ namespace ObjectBrowser.UserInterface
     public class EditableListView : ListView
     {
         /// <summary>
-        /// li is the item under the last mouse-down and is null when the press was outside any
-        /// item. The edit handlers read it together with subItemSelected.
+        /// clickedItem is the item under the last mouse-down and is null when the press was outside
+        /// any item. The edit handlers read it together with subItemSelected.
         /// </summary>
-        private ListViewItem li;
-        private int X, Y;
+        private ListViewItem clickedItem;
+        private int mouseDownX, mouseDownY;
         private string subItemText;
         private int subItemSelected;
         private TextBox editBox = new TextBox();
@@ -63,8 +63,8 @@ namespace ObjectBrowser.UserInterface
             // The edit box is a child of the list, so its location is in the list's client
             // coordinates, matching the column offsets computed in EditDoubleClick.
             this.Controls.AddRange( new Control[] { this.editBox } );
-            this.editBox.KeyPress += new KeyPressEventHandler( this.EditOver );
-            this.editBox.LostFocus += new EventHandler( this.FocusOver );
+            this.editBox.KeyPress += new KeyPressEventHandler( this.EditKeyPress );
+            this.editBox.LostFocus += new EventHandler( this.EditLostFocus );
             this.editBox.Font = new Font( "Microsoft Sans Serif", 10F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)) );
             this.editBox.BackColor = Color.LightYellow;
             this.editBox.BorderStyle = BorderStyle.Fixed3D;
@@ -115,8 +115,7 @@ namespace ObjectBrowser.UserInterface
                     // the value subitem of the item at index 3, which may potentially be edited
                     // show edit image in the right sub-item
                     Rectangle rectBounds = e.Bounds;
-                    Graphics g = e.Graphics;
-                    g.DrawImage( pencilImage, new Point( rectBounds.Right - pencilImage.Width, rectBounds.Top ) );
+                    e.Graphics.DrawImage( pencilImage, new Point( rectBounds.Right - pencilImage.Width, rectBounds.Top ) );
 
                 }
             }
@@ -140,28 +139,28 @@ namespace ObjectBrowser.UserInterface
         }
     
         // renewing box text (edit box means text box here)
-        private void EditOver( object sender, KeyPressEventArgs e )
+        private void EditKeyPress( object sender, KeyPressEventArgs e )
         {
 
             // event when edit box is closing for updating the subitem
             if( e.KeyChar == 13 ) {/*Enter key*/
-                li.SubItems[subItemSelected].Text = editBox.Text;
+                clickedItem.SubItems[subItemSelected].Text = editBox.Text;
                 editBox.Hide();
             }
             // cancel the edit on escape
             if( e.KeyChar == 27 ) {  /*Escape key*/
                 // The text is restored before hiding. If hiding the focused box raises LostFocus,
-                // FocusOver then writes this original text back to the cell.
+                // EditLostFocus then writes this original text back to the cell.
                 editBox.Text = subItemText;
                 editBox.Hide();
             }
         }
 
         // Handles the LostFocus input event
-        private void FocusOver( object sender,EventArgs e )
+        private void EditLostFocus( object sender,EventArgs e )
         {
             // Any loss of focus commits the typed text, so clicking elsewhere accepts the edit.
-            li.SubItems[subItemSelected].Text = editBox.Text;
+            clickedItem.SubItems[subItemSelected].Text = editBox.Text;
             editBox.Hide();
         }
 
@@ -169,30 +168,29 @@ namespace ObjectBrowser.UserInterface
         public void EditDoubleClick( object sender, EventArgs e )
         {
             // The column is found from the mouse-down X against the running column widths. With
-            // widths 150 and 220, X = 200 gives wtotal 150, ww 370 and subItemSelected 1.
-            int n = this.X; // number of column
-            int wtotal = 0;
-            int ww = 0;
+            // widths 150 and 220, X = 200 gives columnLeft 150, columnRight 370 and
+            // subItemSelected 1.
+            int columnLeft = 0;
+            int columnRight = 0;
             subItemSelected = 0;
             for( int i = 0; i < this.Columns.Count; i++ ) {
-                ww += Columns[i].Width;
-                if( ( n > wtotal ) & ( n < ww ) ) {
+                columnRight += Columns[i].Width;
+                if( ( mouseDownX > columnLeft ) & ( mouseDownX < columnRight ) ) {
                     subItemSelected = i;	// Index of the subitem (column clicked, zero based)
                     break;
                 }
-                wtotal = ww;
+                columnLeft = columnRight;
             }
             // When no column matched, e.g. X exactly 150 or past 370, subItemSelected stays 0 and
             // no edit box opens.
-            if( subItemSelected == 0 || li.Index != 3 )
+            if( subItemSelected == 0 || clickedItem.Index != 3 )
                 return; // don't show editbox for names or anything except the fourth item (model data value) (index 3)
-            subItemText = li.SubItems[subItemSelected].Text; // Text in the subitem
+            subItemText = clickedItem.SubItems[subItemSelected].Text; // Text in the subitem
 
-            Rectangle r = new Rectangle( wtotal, li.Bounds.Y, ww, li.Bounds.Bottom );
             // The box covers exactly the clicked cell: 220 px wide for the value column and one
             // row high.
-            editBox.Size = new Size( ww - wtotal, li.Bounds.Bottom - li.Bounds.Top );
-            editBox.Location = new Point( wtotal, li.Bounds.Y );
+            editBox.Size = new Size( columnRight - columnLeft, clickedItem.Bounds.Bottom - clickedItem.Bounds.Top );
+            editBox.Location = new Point( columnLeft, clickedItem.Bounds.Y );
 
             // The box is shown before Focus is called, since a hidden control cannot take focus.
             editBox.Show();
@@ -203,17 +201,16 @@ namespace ObjectBrowser.UserInterface
         // Handles the MouseDown event
         public void EditMouseDown( object sender, MouseEventArgs e )
         {
-            li = this.GetItemAt( e.X, e.Y ); // Finds the item that was clicked
-            X = e.X;
-            Y = e.Y;
+            clickedItem = this.GetItemAt( e.X, e.Y ); // Finds the item that was clicked
+            mouseDownX = e.X;
+            mouseDownY = e.Y;
         }
 
         // Gets the specified cell text
         public string GetCellText( int row, int subitem ) {
             try {
                 // An out-of-range row or sub-item returns an empty string instead of throwing.
-                ListViewItem.ListViewSubItem subItem = Items[row].SubItems[subitem];
-                return subItem.Text;
+                return Items[row].SubItems[subitem].Text;
             } catch {
             }
             return "";

@@ -43,37 +43,35 @@ namespace ObjectBrowser.UserInterface
             if (_listToManage.Count == 0) { return; }
             _parentPanel.Controls.Clear();
 
-            int modelCount = _listToManage.Count;
-            int toGrow = SizeToGrow();
-            int padding = toGrow / modelCount;
-            int expectHeight = 0;
+            int browserCount = _listToManage.Count;
+            int padding = SizeToGrow() / browserCount;
+            int nextTop = 0;
             ctrlObjectBrowser browser = null;
 
-            for (int i = 0; i < modelCount; i++)
+            for (int i = 0; i < browserCount; i++)
             {
                 browser = _listToManage[i];
 
-                Size tbmSz, sbmSz;
-                tbmSz = new Size(); sbmSz = new Size();
-                browser.GetImageListSizes(out tbmSz, out sbmSz);
+                Size imageListSize, previewSize;
+                browser.GetImageListSizes(out imageListSize, out previewSize);
 
-                int listHeight = (int)(tbmSz.Height * 3.5) + (browser.GetBrowserHeaderSize().Height) + (browser.GetListViewMargin().Top * 2) + padding;
+                int listHeight = (int)(imageListSize.Height * 3.5) + (browser.GetBrowserHeaderSize().Height) + (browser.GetListViewMargin().Top * 2) + padding;
 
-                int sy = 0 + _marginOfViews;
+                int top = 0 + _marginOfViews;
                 if (i == 0)
                 {
-                    sy = expectHeight + _marginOfViews;
+                    top = nextTop + _marginOfViews;
                 }
                 else
                 {
-                    sy = expectHeight + _marginOfViews;
+                    top = nextTop + _marginOfViews;
                 }
-                browser.Location = new System.Drawing.Point(0 + _marginOfViews, sy);
+                browser.Location = new System.Drawing.Point(0 + _marginOfViews, top);
                 browser.Size = new System.Drawing.Size(_parentPanel.Width - _marginOfViews * 2, listHeight);
-                browser.RecalcLayout(sy, listHeight);
+                browser.RecalcLayout(top, listHeight);
                 _parentPanel.Controls.Add(browser);
 
-                expectHeight = sy + listHeight;
+                nextTop = top + listHeight;
             }
 
         }
@@ -82,36 +80,34 @@ namespace ObjectBrowser.UserInterface
         {
             if (_listToManage.Count == 0) { return; }
 
-            int modelCount = _listToManage.Count;
-            int toGrow = SizeToGrow();
-            int padding = toGrow / modelCount;
-            int expectHeight = 0;
+            int browserCount = _listToManage.Count;
+            int padding = SizeToGrow() / browserCount;
+            int nextTop = 0;
             ctrlObjectBrowser browser = null;
 
-            for (int i = 0; i < modelCount; i++)
+            for (int i = 0; i < browserCount; i++)
             {
                 browser = _listToManage[i];
 
-                Size tbmSz, sbmSz;
-                tbmSz = new Size(); sbmSz = new Size();
-                browser.GetImageListSizes(out tbmSz, out sbmSz);
+                Size imageListSize, previewSize;
+                browser.GetImageListSizes(out imageListSize, out previewSize);
 
-                int listHeight = (int)(tbmSz.Height * 3.5) + (browser.GetBrowserHeaderSize().Height) + (browser.GetListViewMargin().Top * 2) + padding;
+                int listHeight = (int)(imageListSize.Height * 3.5) + (browser.GetBrowserHeaderSize().Height) + (browser.GetListViewMargin().Top * 2) + padding;
 
-                int sy = 0 + _marginOfViews;
+                int top = 0 + _marginOfViews;
                 if (i == 0)
                 {
-                    sy = expectHeight + _marginOfViews;
+                    top = nextTop + _marginOfViews;
                 }
                 else
                 {
-                    sy = expectHeight + _marginOfViews;
+                    top = nextTop + _marginOfViews;
                 }
-                browser.Location = new System.Drawing.Point(0 + _marginOfViews, sy);
+                browser.Location = new System.Drawing.Point(0 + _marginOfViews, top);
                 browser.Size = new System.Drawing.Size(_parentPanel.Width - _marginOfViews * 2, listHeight);
-                browser.RecalcLayout(sy, listHeight);
+                browser.RecalcLayout(top, listHeight);
 
-                expectHeight = sy + listHeight;
+                nextTop = top + listHeight;
             }
         }
 

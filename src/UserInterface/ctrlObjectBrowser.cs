@@ -63,8 +63,7 @@ namespace ObjectBrowser.UserInterface
 				{
 					// Rounds up so a partial last page counts. 10 items with Size 4 give 3 pages,
 					// and an empty list gives 0.
-					double pageCount = Math.Ceiling((double)_data.Count / (double)_size);
-					return (int)pageCount;
+					return (int)Math.Ceiling((double)_data.Count / _size);
 				}
 			}
 
@@ -112,7 +111,7 @@ namespace ObjectBrowser.UserInterface
 				{
 					_first -= _data.Count;
 				}
-				SyncronizeViewWithData(true);
+				SynchronizeViewWithData(true);
 			}
 
 			public void ShiftContentLeft(int count)
@@ -128,16 +127,16 @@ namespace ObjectBrowser.UserInterface
 				{
 					_first += _data.Count;
 				}
-				SyncronizeViewWithData(true);
+				SynchronizeViewWithData(true);
 			}
 
 			public void TurnToPage(int page)
 			{
 				_first = page * _size;
-				SyncronizeViewWithData(false);
+				SynchronizeViewWithData(false);
 			}
 
-			private void SyncronizeViewWithData(bool cycleBetweenObjects)
+			private void SynchronizeViewWithData(bool cycleBetweenObjects)
 			{
 				// Items left from _first, capped at Size. Zero (an empty list or a start past the
 				// end) leaves the view untouched.
@@ -161,8 +160,7 @@ namespace ObjectBrowser.UserInterface
 					item.AddToListView(_view);
 					if (item is IHasPreview)
 					{
-						IHasPreview hasPreview = (item as IHasPreview);
-						hasPreview.RequestPreviewImmediately();
+						(item as IHasPreview).RequestPreviewImmediately();
 					}
 				}
 
@@ -175,8 +173,7 @@ namespace ObjectBrowser.UserInterface
 						_data[i].AddToListView(_view);
 						if (_data[i] is IHasPreview)
 						{
-							IHasPreview hasPreview = (_data[i] as IHasPreview);
-							hasPreview.RequestPreviewImmediately();
+							(_data[i] as IHasPreview).RequestPreviewImmediately();
 						}
 					}
 				}
@@ -526,11 +523,11 @@ namespace ObjectBrowser.UserInterface
 		{
 			const int WIDTH_OF_ONE = 20;
 
-			int leftside = browseNavigator.Width;
-			int width = labelcount * WIDTH_OF_ONE;
+			int navigatorWidth = browseNavigator.Width;
+			int rowWidth = labelcount * WIDTH_OF_ONE;
 			// Centers the row of 20 px labels: an 830 px navigator with 10 labels starts at 415 -
 			// 100 = 315.
-			return leftside / 2 - width / 2;
+			return navigatorWidth / 2 - rowWidth / 2;
 		}
 
 		public void RefreshHeader()
@@ -567,8 +564,7 @@ namespace ObjectBrowser.UserInterface
 		private void _listViewObjects_DrawItem(object sender, DrawListViewItemEventArgs e)
 		{
 			Rectangle origin = e.Item.Bounds;
-			Padding margin = this._listViewObjects.Margin;
-			origin.Offset(new Point(margin.Left, _listViewObjects.Margin.Top));
+			origin.Offset(new Point(_listViewObjects.Margin.Left, _listViewObjects.Margin.Top));
 
 			Rectangle imageLocation = new Rectangle(origin.Location, this._previewSize);
 			RectangleF textLocation = new RectangleF(origin.X + this._previewSize.Width + _spaceBetweenImageAndText, origin.Y,
@@ -584,10 +580,10 @@ namespace ObjectBrowser.UserInterface
 			{
 				// Each property returns the height it used, and the next one is drawn below it in
 				// the remaining space.
-				float move = properties[i].Draw(e.Graphics, textLocation);
+				float usedHeight = properties[i].Draw(e.Graphics, textLocation);
 				//Most már ezt a sort nem tudom nélkülözni!!:
-				textLocation.Y += move;
-				textLocation.Height -= move;
+				textLocation.Y += usedHeight;
+				textLocation.Height -= usedHeight;
 			}
 		}
 
