@@ -10,8 +10,8 @@ using Xunit;
 namespace ObjectBrowser.Tests
 {
     /// <summary>
-    /// The host's first Run in this process, with no catalogue registered (job 2). Every later Run
-    /// shows the same form again, as the host does each time its command is given.
+    /// The host's first Run in this process, with no catalogue registered. Every later Run shows
+    /// the same form again, as the host does each time its command is given.
     /// </summary>
     public class FirstRun
     {
@@ -38,7 +38,7 @@ namespace ObjectBrowser.Tests
     [CollectionDefinition("host")]
     public class HostCollection : ICollectionFixture<FirstRun> { }
 
-    /// <summary>Jobs 1-9 and 12-14: the browser window as the host opens it.</summary>
+    /// <summary>The browser window as the host opens it.</summary>
     [Collection("host")]
     public class BrowserTests
     {
@@ -212,7 +212,7 @@ namespace ObjectBrowser.Tests
         [Fact]
         public void DownloadHandsTheEditedModelToTheHostAndKeepsItAsRecent()
         {
-            string folder = Session();
+            Session();
             string description = null;
             string[] recent = null;
             string printed = HostExports.Printed(() => Run(

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObjectBrowser.Tests
 {
     /// <summary>
-    /// The rules the catalogue jobs rest on: which registered catalogues load, when they are
+    /// The catalogue rules: which registered catalogues load, when they are
     /// reloaded, the Excel column settings, the VRML built from a DRAMETRO database, and the
     /// recent-model list.
     /// </summary>

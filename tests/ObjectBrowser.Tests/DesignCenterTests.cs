@@ -9,8 +9,8 @@ using Xunit;
 namespace ObjectBrowser.Tests
 {
     /// <summary>
-    /// Jobs 15-19: the host stand-in makes the design center's calls on ALDCSupport, in its own
-    /// process, and prints what comes back.
+    /// The host stand-in makes the design center's calls on ALDCSupport, in its own process, and
+    /// prints what comes back.
     /// </summary>
     [Collection("host")]
     public class DesignCenterTests

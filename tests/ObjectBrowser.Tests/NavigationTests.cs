@@ -10,7 +10,7 @@ using Xunit;
 namespace ObjectBrowser.Tests
 {
     /// <summary>
-    /// Jobs 4, 10 and 11: paging of a browser view and the back/forward history of the form.
+    /// Paging of a browser view and the back/forward history of the form.
     /// </summary>
     public class NavigationTests
     {
