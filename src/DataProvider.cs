@@ -74,8 +74,7 @@ namespace ObjectBrowser
       // Previews are requested as each item is added to the worklist.
       if (item is IHasPreview)
       {
-        IHasPreview item2 = item as IHasPreview;
-        item2.RequestPreview();
+        (item as IHasPreview).RequestPreview();
       }
     }
 

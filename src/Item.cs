@@ -45,13 +45,13 @@ namespace ObjectBrowser
             // Scales to the tile width only. Example: a 200x100 image in a 100x100 tile gives
             // scaling 0.5, a 100x50 bitmap, and an offset of (100-50)/2 = 25 that centres it
             // vertically.
-            double scaling = (double)r.Width / (double)image.Width;
-            int left = (r.Height - Convert.ToInt32(image.Height * scaling)) / 2;
+            double scaling = (double)r.Width / image.Width;
+            int topOffset = (r.Height - Convert.ToInt32(image.Height * scaling)) / 2;
 
             using (Bitmap img = ((Bitmap)(image)).ResizeImage((int)(image.Width * scaling), (int)(image.Height * scaling)))
             {
                 g.DrawImage(img,
-                    new Rectangle(r.Left, r.Top + left, img.Width, img.Height));
+                    new Rectangle(r.Left, r.Top + topOffset, img.Width, img.Height));
             }
         }
 

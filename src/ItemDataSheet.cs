@@ -35,8 +35,7 @@ namespace ObjectBrowser
             if( _attributeValues.Count < 4 )
                 return null;
 
-            string[] values = ( from attr in _attributeValues select attr.Value ).ToArray();
-            return values;
+            return ( from attr in _attributeValues select attr.Value ).ToArray();
         }
 
         /// <summary>

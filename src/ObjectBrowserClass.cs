@@ -52,7 +52,7 @@ namespace ObjectBrowser
         if (_internal == null)
           return IntPtr.Zero;
         else
-          return _internal._CallersHandler;
+          return _internal._callerModuleHandle;
       }
     }
 
@@ -112,14 +112,14 @@ namespace ObjectBrowser
     private class ObjectBrowserClassInternal
     {
       internal ObjectBrowser.UserInterface.BrowserForm _Form;
-      internal IntPtr _CallersHandler;
+      internal IntPtr _callerModuleHandle;
 
       internal ObjectBrowserClassInternal() 
       {
         ObjectBrowser.Environment.ApplicationEnvironment.StartApplication();
 
         // retrieve the handle to the module witch called the dll
-        _CallersHandler = CommonUtils.Interop.GetModuleHandle(null);
+        _callerModuleHandle = CommonUtils.Interop.GetModuleHandle(null);
         
       }
 

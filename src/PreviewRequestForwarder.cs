@@ -66,25 +66,25 @@ namespace ObjectBrowser
 
         private static void Run(object o)
         {
-            PreviewRequestForwarder thread = o as PreviewRequestForwarder;
+            PreviewRequestForwarder forwarder = o as PreviewRequestForwarder;
 
-            CancellationToken cancelProcessingToken = thread._cancelProcessing.Token;
+            CancellationToken cancelProcessingToken = forwarder._cancelProcessing.Token;
 
             // Order matters: TryTakeFromAny looks at the collections in array order and returns
             // the index it took from, so index 0 (urgent) wins and the switch below maps 0 and 1
             // back to the queues.
-            var batchcollection = new BlockingCollection<IHasPreview>[] { 
-                thread._urgentRequests, thread._standardRequests };
+            var queues = new BlockingCollection<IHasPreview>[] { 
+                forwarder._urgentRequests, forwarder._standardRequests };
 
             while (true)
             {
                 IHasPreview request;
-                int i = -1;
+                int queueIndex = -1;
                 try
                 {
                     // A timeout of -1 waits without limit, so only cancellation ends the loop.
                     // Requests still queued at that moment stay in the queues.
-                    i = BlockingCollection<IHasPreview>.TryTakeFromAny(batchcollection, out request, -1, cancelProcessingToken);
+                    queueIndex = BlockingCollection<IHasPreview>.TryTakeFromAny(queues, out request, -1, cancelProcessingToken);
                 }
                 catch (OperationCanceledException)
                 {
@@ -103,7 +103,7 @@ namespace ObjectBrowser
                 // Let the data model prepare for rendering (at least 3ds file available)
                 request.PrepareModelData();
                 //
-                switch (i)
+                switch (queueIndex)
                 {
                     case 0: // urgent requests are handled immediately
                         PreviewCreator.AddUrgentRequest(request);

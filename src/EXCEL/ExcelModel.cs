@@ -35,8 +35,7 @@ namespace ObjectBrowser.EXCEL
 
         protected override ItemDataSheet CreateDataSheet()
         {
-            ItemDataSheet dataSheet = this.DataProvider.CreateDataSheet(_parentSheetname, _line);
-            return dataSheet;
+            return this.DataProvider.CreateDataSheet(_parentSheetname, _line);
         }
 
         public override string GetModelNameForArchline()
@@ -52,8 +51,7 @@ namespace ObjectBrowser.EXCEL
             // C:\cat\list.xls with "m\a.3ds" gives C:\cat\m\a.3ds.
             string modelfile = Path.GetDirectoryName( (this.DataProvider.GetPath()) );
             modelfile += "\\" + _modelfile;
-            bool blnExists = File.Exists(modelfile);
-            if (blnExists == false) { return; }
+            if (File.Exists(modelfile) == false) { return; }
 
             // The name is passed as both model name and description, the catalog's short name goes
             // as the value, and the relative height is zero.

@@ -161,15 +161,15 @@ namespace ObjectBrowser.OLI
     {
       // vytvori novy item
 
-      OliModel tmp = new OliModel(this, strPath, nTimeID);
-      tmp.VisibleName = strVisibleName;
+      OliModel model = new OliModel(this, strPath, nTimeID);
+      model.VisibleName = strVisibleName;
 
-      tmp.Properties.Add(new MajorPropertyData(tmp.VisibleName));
-      tmp.Properties.Add(new MinorPropertyData("JaldaRa.XP"));
+      model.Properties.Add(new MajorPropertyData(model.VisibleName));
+      model.Properties.Add(new MinorPropertyData("JaldaRa.XP"));
 
-      _arrItems.Add(tmp);
+      _arrItems.Add(model);
 
-      return tmp;
+      return model;
     }
 
     private OliCollection AddCollection(string strCollection)
@@ -182,8 +182,8 @@ namespace ObjectBrowser.OLI
       if (!_RootCollection.IsCollectionExists(strCollection))
       {
         // Create only necessary collections
-        OliCollection tmp = _RootCollection.CreateCollection(this, strCollection, ref newPath);
-        _arrCollections.Add(tmp);
+        OliCollection collection = _RootCollection.CreateCollection(this, strCollection, ref newPath);
+        _arrCollections.Add(collection);
       }
 
       return _RootCollection.FindCollection(strCollection);

@@ -77,10 +77,10 @@ namespace ObjectBrowser.OLI
 			// Only the first path segment is matched here; the rest is checked recursively in the
 			// matching child.
 			string strCollection = System.IO.PathExt.GetPathRoot( strName );
-            foreach ( OliCollection One in _arrCollections ) {
-				if ( One.Name == strCollection ) {
+            foreach ( OliCollection child in _arrCollections ) {
+				if ( child.Name == strCollection ) {
 					if ( strName != strCollection ) {
-						return One.IsCollectionExists( System.IO.PathExt.CutPathRoot( strName ));
+						return child.IsCollectionExists( System.IO.PathExt.CutPathRoot( strName ));
 					} else {
 						return true;
 					}
@@ -93,12 +93,12 @@ namespace ObjectBrowser.OLI
 		public OliCollection FindCollection( string strName ) 
         {
 			string strCollection = System.IO.PathExt.GetPathRoot( strName );
-            foreach ( OliCollection One in _arrCollections ) {
-				if ( One.Name == strCollection ) {
+            foreach ( OliCollection child in _arrCollections ) {
+				if ( child.Name == strCollection ) {
 					if ( strName != strCollection ) {
-						return One.FindCollection( System.IO.PathExt.CutPathRoot( strName ));
+						return child.FindCollection( System.IO.PathExt.CutPathRoot( strName ));
 					} else {
-						return One;
+						return child;
 					}
 				}
 			}
@@ -123,12 +123,12 @@ namespace ObjectBrowser.OLI
 					strPath += '\\'; 
 				}
 				strPath += strName;
-                OliCollection Found = FindCollection( strName );
+                OliCollection existing = FindCollection( strName );
 				string strNext = System.IO.PathExt.CutPathRoot( strCollection ); 
 				if ( strNext.Length == 0 ) {
-					return Found; 
+					return existing; 
 				} else {
-					return Found.CreateCollection( Catalog, strNext, ref strPath );
+					return existing.CreateCollection( Catalog, strNext, ref strPath );
 				}
 			} else {
 				if ( strPath.Length > 0 ) {
@@ -137,15 +137,15 @@ namespace ObjectBrowser.OLI
 				strPath += strName; 
                 // The new collection stores the path built so far as its relative path, used later
                 // when it is extracted.
-                OliCollection New = new OliCollection( Catalog, strName, strPath );
-                New.Properties.Add( new MajorPropertyData( strName )); 
-                New.Properties.Add( new MinorPropertyData( "ARCHline.XP" ));
-                _arrCollections.Add( New );
+                OliCollection created = new OliCollection( Catalog, strName, strPath );
+                created.Properties.Add( new MajorPropertyData( strName )); 
+                created.Properties.Add( new MinorPropertyData( "ARCHline.XP" ));
+                _arrCollections.Add( created );
                 string strNext = System.IO.PathExt.CutPathRoot( strCollection ); 
 				if ( strNext.Length > 0 ) {
-					return New.CreateCollection( Catalog, strNext, ref strPath );
+					return created.CreateCollection( Catalog, strNext, ref strPath );
 				} else {
-					return New;
+					return created;
 				}
 			}
 		}

@@ -69,8 +69,7 @@ namespace ObjectBrowser.OLI
         public string ExtractModel()
         {
             // Converts again on every call; nothing is cached here.
-            string strModelPath = ObjectBrowser.ArchlineXP.ConvertObjectTo3DS(FullPath, _Index.TimeID);
-            return strModelPath;
+            return ObjectBrowser.ArchlineXP.ConvertObjectTo3DS(FullPath, _Index.TimeID);
         }
 
         protected override ItemDataSheet CreateDataSheet()
