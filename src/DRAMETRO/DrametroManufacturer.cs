@@ -528,7 +528,6 @@ namespace ObjectBrowser.DRAMETRO
                     dataSheet.AccutransModelData = GetAccutransModelData(object_id, conn);
 
                     command.Dispose();
-                    conn.Dispose();
 
                     return dataSheet;
                 }

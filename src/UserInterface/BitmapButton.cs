@@ -37,14 +37,12 @@ namespace ObjectBrowser.UserInterface
         /// </summary>
         void IDisposable.Dispose()
         {
-            if (this.Image != null)
-                this.Image.Dispose();
-            base.Dispose(true);
+            Dispose(true);
         }
 
         /// <summary>
         /// The parent container disposes the button through its Control reference, which skips the
-        /// explicit method above, so the image is released here too.
+        /// explicit method above, so the image is released here for both paths.
         /// </summary>
         protected override void Dispose(bool disposing)
         {

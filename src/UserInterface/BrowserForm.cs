@@ -447,19 +447,11 @@ namespace ObjectBrowser.UserInterface
 
                 mBrowserKey.SetValue( _regWindowPosX, (bMinusX ? (Location.X * -1) : Location.X) );
                 mBrowserKey.SetValue( _regWindowPosY, (bMinusY ? (Location.Y * -1) : Location.Y) );
-
-                mSoftKey.Close();
-                mGalvarixKey.Close();
-                mBrowserKey.Close();
-
-                mSoftKey.Dispose();
-                mGalvarixKey.Dispose();
-                mBrowserKey.Dispose();
             }
             catch( Exception ) {
             }
             finally {
-                // Also on an early return or an error, e.g. a missing vendor key.
+                // On every path, also an early return or an error, e.g. a missing vendor key.
                 if( mBrowserKey != null ) mBrowserKey.Close();
                 if( mGalvarixKey != null ) mGalvarixKey.Close();
                 if( mSoftKey != null ) mSoftKey.Close();
@@ -495,19 +487,11 @@ namespace ObjectBrowser.UserInterface
                 if( y < 0 ) y = y * -1;
 
                 Location = new System.Drawing.Point( x, y );
-
-                mSoftKey.Close();
-                mGalvarixKey.Close();
-                mBrowserKey.Close();
-
-                mSoftKey.Dispose();
-                mGalvarixKey.Dispose();
-                mBrowserKey.Dispose();
             }
             catch( Exception ) {
             }
             finally {
-                // Also on an early return or an error, e.g. a missing vendor key.
+                // On every path, also an early return or an error, e.g. a missing vendor key.
                 if( mBrowserKey != null ) mBrowserKey.Close();
                 if( mGalvarixKey != null ) mGalvarixKey.Close();
                 if( mSoftKey != null ) mSoftKey.Close();

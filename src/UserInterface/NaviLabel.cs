@@ -26,17 +26,16 @@ namespace ObjectBrowser.UserInterface
         #region IDisposable Members
         /// <summary>
         /// Explicit interface method: it runs only when Dispose is called through an IDisposable
-        /// reference. It releases the tooltip before the control.
+        /// reference. Dispose(bool) below releases the tooltip before the control.
         /// </summary>
         void IDisposable.Dispose()
         {
-            _myToolTip.Dispose();
             Dispose(true);
         }
 
         /// <summary>
         /// The parent container disposes the label through its Control reference, which skips the
-        /// explicit method above, so the tooltip is released here too.
+        /// explicit method above, so the tooltip is released here for both paths.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
